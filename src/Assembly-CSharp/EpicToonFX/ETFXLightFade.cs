@@ -1,0 +1,37 @@
+using UnityEngine;
+
+namespace EpicToonFX{
+	public class ETFXLightFade : MonoBehaviour {
+	
+		private Light li;
+		private float initIntensity;
+		
+		[Header ("Seconds to dim the light")]
+		public float life = 0.2f;
+		public bool killAfterLife = true;
+	
+		// Use this for initialization
+		void Start () {
+			if(gameObject.GetComponent<Light>())
+			{
+				li = gameObject.GetComponent<Light> ();
+				initIntensity = li.intensity;
+			}
+			else
+			{
+				print("No light object found on " + gameObject.name);
+			}
+		}
+	
+		// Update is called once per frame
+		void Update () {
+			if(gameObject.GetComponent<Light>()){
+				li.intensity -= initIntensity * (Time.deltaTime/life);
+				if (killAfterLife && li.intensity <= 0)
+				{
+					Destroy(gameObject.GetComponent<Light>());
+				}
+			}
+		}
+	}
+}

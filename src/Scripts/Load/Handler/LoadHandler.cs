@@ -1,0 +1,80 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine.Networking;
+
+namespace DB.Handler
+{
+	internal abstract class LoadHandler
+	{
+		protected string folder;
+		protected string path;
+		protected string extention;
+
+		public IEnumerator Download(System.Action<object> onEndedLoad)
+		{
+			bool m_IsSuccess = false;
+			IEnumerable<(string path, string extention)> files = Directory.GetFiles(Paths.GetMusicFolderPath(folder)).Select((path) =>
+			{
+				return (path, Path.GetExtension(path));
+			});
+			foreach (string extention in GetExtention())
+			{
+				IEnumerable<(string path, string extention)> matched = files.Where((file) => file.extention.Equals(extention));
+				if (matched.Count() > 0)
+				{
+					path = matched.First().path;
+					this.extention = extention;
+					using (UnityWebRequest www = GetWebRequest())
+					{
+						yield return www.SendWebRequest();
+						if (www.result != UnityWebRequest.Result.ConnectionError)
+						{
+							onEndedLoad?.Invoke(GetFile(www));
+							m_IsSuccess = true;
+							break;
+						}
+					}
+				}
+			}
+			if (!m_IsSuccess) onEndedLoad?.Invoke(null);
+		}
+		public IEnumerator Downloads(System.Action<object[]> onEndedLoad)
+		{
+			bool m_IsSuccess = false;
+			IEnumerable<(string path, string extention)> files = Directory.GetFiles(Paths.GetMusicFolderPath(folder))
+				.Select((path) =>
+				{
+					return (path, Path.GetExtension(path));
+				})
+				.Where((file) => file.extention != ".meta");
+			foreach (string extention in GetExtention())
+			{
+				IEnumerable<(string path, string extention)> matched = files.Where((file) => file.extention.Equals(extention));
+				if (matched.Count() > 0)
+				{
+					List<object> results = new List<object>();
+					this.extention = extention;
+					foreach ((string path, _) in matched)
+					{
+						this.path = path;
+						using (UnityWebRequest www = GetWebRequest())
+						{
+							yield return www.SendWebRequest();
+							if (www.result != UnityWebRequest.Result.ConnectionError) results.Add(GetFile(www));
+						}
+					}
+					onEndedLoad?.Invoke(results.ToArray());
+					m_IsSuccess = true;
+					break;
+				}
+			}
+			if (!m_IsSuccess) onEndedLoad?.Invoke(null);
+		}
+		protected LoadHandler(string folder) { this.folder = folder; }
+		protected abstract string[] GetExtention();
+		protected abstract UnityWebRequest GetWebRequest();
+		protected abstract object GetFile(UnityWebRequest request);
+	}
+}

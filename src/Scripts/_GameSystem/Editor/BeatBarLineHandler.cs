@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class BeatBarLineHandler : MonoBehaviour
+{
+    [SerializeField] private EditBeatBarLine editBeatLine;
+
+    public EditBeatBarLine GetEditNoteLine()
+    {
+        return editBeatLine;
+    }
+}

@@ -1,0 +1,10 @@
+using BMSCore;
+using UnityEngine;
+
+
+public class EditGearBox : GearBox
+{    
+    protected override void OnSetupBGA()
+    {
+    }
+}
