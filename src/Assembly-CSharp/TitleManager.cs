@@ -185,7 +185,7 @@ public class TitleManager : MonoBehaviour
         {
             case MENU.Story_New:
             case MENU.Story_Delete:
-                storyBundle.NewSaveFile(difficult);
+                storyBundle.NewSaveFile(difficult, true);
 
                 User.Instance.isStoryMode = true;
 

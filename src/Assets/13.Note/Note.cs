@@ -44,7 +44,7 @@ public class Note : MonoBehaviour, IComparable<Note>
         noteIndex = Mathf.RoundToInt((float)(data.headMilliSec / Music.Instance.notePerMilliSec));
 
         GearBundle gear = BundlePackage.resourceBundle.GetGearBundle(BundlePackage.closet.skinType);
-        gameObject.name = data.type == NOTE.SINGLE ? string.Format("Note_{0}_{1}", noteIndex, data.index) : string.Format("LongNote_{0}_{1}", noteIndex, data.index);
+        gameObject.name = data.type == NOTE.Single ? string.Format("Note_{0}_{1}", noteIndex, data.index) : string.Format("LongNote_{0}_{1}", noteIndex, data.index);
 
         this.noteImage.sprite = (BundlePackage.closet.isCircleNote) ? gear.singleNoteC[data.index] : gear.singleNote[data.index];
 

@@ -319,7 +319,7 @@ public class NoteGenerator : Generator
 
         if (this.hp < this.maxHp)
         {
-            if ((int)judge < (int)(JUDGE.GREAT))
+            if ((int)judge < (int)(JUDGE.Great))
             {
                 this.hp = Mathf.Clamp(this.hp + 1, 0, this.maxHp);
                 this.gearBack.UpdateHp(this.hp, this.maxHp);
@@ -432,70 +432,70 @@ public class NoteGenerator : Generator
 
                 if (Judgement.result.IsArchiveNooo(BundlePackage.closet.isPlusMode))
                 {
-                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.Noooo, autoSave: true);
+                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.Noooo, isShowPopup: true);
                 }
 
-                BundlePackage.archivement.OnCheck(ARCHIVEMENT.OhMyEye, autoSave: true);
+                BundlePackage.archivement.OnCheck(ARCHIVEMENT.OhMyEye, isShowPopup: true);
 
                 if (BundlePackage.closet.isPlusMode)
                 {
-                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.RhythmGhost, autoSave: true);
+                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.RhythmGhost, isShowPopup: true);
                 }
                 else
                 {
-                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.WJPlayer, autoSave: true);
+                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.WJPlayer, isShowPopup: true);
                 }
 
-                BundlePackage.archivement.OnCheck(ARCHIVEMENT.WJStreamer, autoSave: true);
+                BundlePackage.archivement.OnCheck(ARCHIVEMENT.WJStreamer, isShowPopup: true);
 
                 if (Judgement.result.noteScore.rate >= 99f)
                 {
-                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.Ninety_nine, autoSave: true);
+                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.Ninety_nine, isShowPopup: true);
                 }
 
                 if (isPlayRandomMusic)
                 {
-                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.RandomPlayer, autoSave: true);
+                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.RandomPlayer, isShowPopup: true);
                 }
 
                 if (current.mode == MODE.Wakgood)
                 {
-                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.AlsoWakgood, autoSave: true);
+                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.AlsoWakgood, isShowPopup: true);
                 }
                 else if (current.mode == MODE.Minsu)
                 {
-                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.SoManyMinsu, autoSave: true);
+                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.SoManyMinsu, isShowPopup: true);
                 }
 
                 if (Judgement.result.IsFullCombo())
                 {
-                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.Thats_It, autoSave: true);
+                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.Thats_It, isShowPopup: true);
                 }
 
                 if (BundlePackage.userRecord.repeatMusic == current.rootFileName)
                 {
-                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.SuperRepeat, autoSave: true);
+                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.SuperRepeat, isShowPopup: true);
                 }
 
                 if(user.UserSpeed <= User.MIN_USER_SPEED)
                 {
-                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.Snail, autoSave: true);
+                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.Snail, isShowPopup: true);
                 }
                 else if(user.UserSpeed >= User.MAX_USER_SPEED)
                 {
-                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.Waksrada, autoSave: true);
+                    BundlePackage.archivement.OnCheck(ARCHIVEMENT.Waksrada, isShowPopup: true);
                 }
             }
         }
         else if(BundlePackage.storyBundle.value.storyLevel == 12)
         {
-            BundlePackage.archivement.OnCheck(ARCHIVEMENT.ThankYou, autoSave: true);
+            BundlePackage.archivement.OnCheck(ARCHIVEMENT.ThankYou, isShowPopup: true);
         }
         else if(BundlePackage.storyBundle.value.storyLevel == 15)
         {
             if(!isGodMode)
             {
-                BundlePackage.archivement.OnCheck(ARCHIVEMENT.WhyClear, autoSave: true);
+                BundlePackage.archivement.OnCheck(ARCHIVEMENT.WhyClear, isShowPopup: true);
                 StoryGenerator.isClearHidden = true;
             }
             else

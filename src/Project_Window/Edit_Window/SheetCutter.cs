@@ -20,7 +20,7 @@ public class SheetCutter : MonoBehaviour
     {
         this.bundle = bundle;
         Music.Instance.SetupMusic(bundle);
-        for(var mode = MODE.Messi; mode < MODE.COUNT; mode++)
+        for(var mode = MODE.Messi; mode < MODE.Count; mode++)
         {
             if(bundle.sheet.Load(folderName, $"{fileName} {mode}"))
             {

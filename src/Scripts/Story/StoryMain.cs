@@ -202,7 +202,7 @@ public class StoryMain : MusicSelectRoot
             bool isShowPoup = false;
             if (save.difficult == STORY_DIFFICULT.Normal && playBundle.sheet.mode == MODE.Wakgood)
                 isShowPoup = true;
-            else if (save.difficult <= STORY_DIFFICULT.Easy && playBundle.sheet.mode > MODE.Nomal)
+            else if (save.difficult <= STORY_DIFFICULT.Easy && playBundle.sheet.mode > MODE.Messi)
                 isShowPoup = true;
 
             if (isShowPoup)

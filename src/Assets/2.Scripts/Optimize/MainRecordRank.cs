@@ -27,7 +27,7 @@ public class MainRecordRank : MonoBehaviour
         emptyImage.enabled = false;
         rankImage.enabled = true;
 
-        rankImage.sprite = rankSprites[(int)(rank == RANK.Mark ? RANK.SPlus : rank)];
+        rankImage.sprite = rankSprites[(int)(rank == RANK.Mark ? RANK.Kagae : rank)];
         fullComboImage.enabled = isFullCombo || (rank == RANK.Kagae);
     }
 

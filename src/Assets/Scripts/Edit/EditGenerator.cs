@@ -348,7 +348,7 @@ public class EditGenerator : Generator
                         bool isShort = startMilliSec == endMilliSec;
                         NoteData data = new NoteData
                         {
-                            type = isShort ? NOTE.Short : NOTE.Long,
+                            type = isShort ? NOTE.Single : NOTE.Long,
                             index = previewNote.editIndex,
                             headMilliSec = startMilliSec,
                             tailMilliSec = endMilliSec

@@ -176,7 +176,7 @@ public class ResultManager : MonoBehaviour
         CardSelector.onEndSelect += () => { isSelectCard = true; };
         Destroy(talker.gameObject);
 
-        if (BundlePackage.storyBundle.value.storyLevel < 12 && BundlePackage.storyBundle.value.difficult < STORY_DIFFICULT.Hacker)
+        if (BundlePackage.storyBundle.value.storyLevel < 12 && BundlePackage.storyBundle.value.difficult < STORY_DIFFICULT.Count)
         {
             CardSelector.pickCount = 1;
             SceneManager.LoadSceneAsync("SelectCard", LoadSceneMode.Additive);

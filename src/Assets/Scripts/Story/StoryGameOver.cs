@@ -50,7 +50,7 @@ public class StoryGameOver : GameOver
         var talker = Instantiate(talkerPrefab);
         bool isEndStory = false;
         storyBundle.StoryDefeat();
-        talker.SetupStory(isReverse: false, bossStoryEnd: false, endAction: () => isEndStory = true);
+        talker.SetupStory(isBGM: false, isShowSkip: false, onEndTalk: () => isEndStory = true);
         yield return new WaitForEndOfFrame();
         talker.StartStory();
 

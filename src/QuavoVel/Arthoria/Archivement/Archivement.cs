@@ -36,7 +36,7 @@ public class Archivement : IBundle
 			datas.Add(item.id, item);
         }
 
-		for (ARCHIVEMENT i = ARCHIVEMENT.Ninety_nine; i < ARCHIVEMENT.END; ++i)
+		for (ARCHIVEMENT i = ARCHIVEMENT.Ninety_nine; i < ARCHIVEMENT.Count; ++i)
 		{
 			if (!datas.ContainsKey(i))
 			{
@@ -70,7 +70,7 @@ public class Archivement : IBundle
 						new Condition(10, 100),
 						new Condition(30, 200));
 					break;
-				case ARCHIVEMENT.AlsoElrevel:
+				case ARCHIVEMENT.AlsoWakgood:
 					temp.Init(false, "역시 모코님이십니다",
 						"모코 난이도 {0}회 클리어",
 						new Condition(10, 50),

@@ -46,7 +46,7 @@ namespace DB.Handler
 			IEnumerable<(string path, string extention)> files = Directory.GetFiles(Paths.GetMusicFolderPath(folder))
 				.Select((path) =>
 				{
-					return (path, Path.GetExtension(path));
+					return (path, extention: Path.GetExtension(path));
 				})
 				.Where((file) => file.extention != ".meta");
 			foreach (string extention in GetExtention())

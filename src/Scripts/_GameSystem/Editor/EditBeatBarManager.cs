@@ -1,8 +1,5 @@
 using UnityEngine;
 
-using BMSCore;
-using BMSCore.Data;
-using BMSCore.MusicGame;
 using UnityEngine.UI;
 
 using TMPro;

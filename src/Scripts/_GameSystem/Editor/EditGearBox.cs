@@ -1,4 +1,3 @@
-using BMSCore;
 using UnityEngine;
 
 
