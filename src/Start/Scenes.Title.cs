@@ -59,6 +59,14 @@ public static partial class Scenes
         var button = Add<T>(label, window.transform);
         Add<TMPro.TextMeshProUGUI>("Label", button.transform).text = label;
         if (onSubmit != null) button.onSubmit.AddListener(onSubmit);
+        if (button is TitleButtonUI)
+        {
+            // 고른 버튼의 표시
+            var mark = Add<TMPro.TextMeshProUGUI>("Selected", button.transform, false);
+            mark.text = "▶";
+            Get<UnityEvent>(button, "onSelected").AddListener(() => mark.gameObject.SetActive(true));
+            Get<UnityEvent>(button, "onDeselected").AddListener(() => mark.gameObject.SetActive(false));
+        }
         return button;
     }
 

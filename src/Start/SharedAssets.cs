@@ -8,7 +8,7 @@ using UnityEngine.Audio;
 /// Unity 의 에셋 파일이 쥐고 있던 공유 에셋: ResourceBundle, StoryBundle, 자리표시 스프라이트와 소리, 믹서.
 /// 코드가 이름으로 찾는 것은 그 이름으로 만든다.
 /// </summary>
-public static class SharedAssets
+public static partial class SharedAssets
 {
     /// <summary>배경 b00-b09.</summary>
     public static Sprite[] backgrounds;
@@ -49,7 +49,16 @@ public static class SharedAssets
         story.storys = new[] { "intro", "ine", "jingburger", "lilpa", "jururu", "gosegu", "viichan", "isedol", "wakgood" }
             .Select(n => Resources.Load<TextAsset>(n)).Where(t => t != null).ToArray();
         Engine.SetSharedAsset(story);
+
+        CreateNormal(resource);
+        CreateMenus(resource);
+        CreateStory(resource);
     }
+
+    // 기능마다의 파일(SharedAssets.<기능>.cs)이 자기 에셋을 만든다.
+    static partial void CreateNormal(ResourceBundle resource);
+    static partial void CreateMenus(ResourceBundle resource);
+    static partial void CreateStory(ResourceBundle resource);
 
     /// <summary>꺼진 채로 씬 밖에 남는 프리팹.</summary>
     public static T Prefab<T>(string name) where T : Component

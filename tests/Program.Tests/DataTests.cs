@@ -4,6 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>플레이어 루프 없이 게임의 데이터 코드만으로: 채보 저장과 읽기, 기록.</summary>
+[Collection("engine")]
 public class DataTests
 {
     [Fact]

@@ -217,7 +217,7 @@ public class MusicPatchManager : MonoBehaviour
         foreach (DriveInfo drive in drives)
         {
             // 데이터 경로가 있는 드라이브에 대해서만 체크.
-            if (drive.Name.Contains(root[0]))
+            if (drive.Name == root)
             {
                 ulong freeSize = (ulong)drive.AvailableFreeSpace;
                 ulong maxSize = needSize;
