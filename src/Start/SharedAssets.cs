@@ -53,12 +53,14 @@ public static partial class SharedAssets
         CreateNormal(resource);
         CreateMenus(resource);
         CreateStory(resource);
+        CreateEditor(resource);
     }
 
     // 기능마다의 파일(SharedAssets.<기능>.cs)이 자기 에셋을 만든다.
     static partial void CreateNormal(ResourceBundle resource);
     static partial void CreateMenus(ResourceBundle resource);
     static partial void CreateStory(ResourceBundle resource);
+    static partial void CreateEditor(ResourceBundle resource);
 
     /// <summary>꺼진 채로 씬 밖에 남는 프리팹.</summary>
     public static T Prefab<T>(string name) where T : Component
