@@ -126,8 +126,10 @@ namespace UnityEngine
 
         public static bool isFocused => true;
 
+        /// <summary>켜진 네트워크 장치가 있으면 닿는다(패치 서버가 이 기기에 있을 수 있어 루프백도 센다).</summary>
         public static NetworkReachability internetReachability =>
-            NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+            NetworkInterface.GetAllNetworkInterfaces().Any(n => n.OperationalStatus == OperationalStatus.Up || n.NetworkInterfaceType == NetworkInterfaceType.Loopback)
+                ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
 
         public static void Quit()
         {
