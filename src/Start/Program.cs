@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// 시작: --data DIR 은 Application.dataPath(노래는 DIR/Music, DIR 의 부모가 게임 폴더),
-/// --scene NAME 은 처음 씬(기본 DataLoad). 그 뒤 Application.Quit() 또는 입력의 끝까지 플레이어 루프를 돌린다.
+/// --scene NAME 은 처음 씬(기본 DataLoad), --cut 은 SheetCutter 씬의 값. 그 뒤 Application.Quit() 또는 입력의 끝까지 플레이어 루프를 돌린다.
 /// </summary>
 public static class Program
 {
@@ -23,8 +23,11 @@ public static class Program
                 case "--scene":
                     scene = args[++i];
                     break;
+                case "--cut":
+                    Scenes.cut = new[] { args[++i], args[++i], args[++i], args[++i] };
+                    break;
                 default:
-                    Console.Error.WriteLine("usage: Program [--data DIR] [--scene NAME]");
+                    Console.Error.WriteLine("usage: Program [--data DIR] [--scene NAME] [--cut FOLDER FILE START_MS END_MS]");
                     return 2;
             }
         }

@@ -62,12 +62,19 @@ public static partial class SharedAssets
     static partial void CreateStory(ResourceBundle resource);
     static partial void CreateEditor(ResourceBundle resource);
 
-    /// <summary>꺼진 채로 씬 밖에 남는 프리팹.</summary>
+    private static GameObject prefabs;
+
+    /// <summary>씬 밖에 남는 프리팹: 꺼진 보관함 아래에 있어 스스로는 돌지 않고, 복사본은 켜진 채로 나온다.</summary>
     public static T Prefab<T>(string name) where T : Component
     {
+        if (prefabs == null)
+        {
+            prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(prefabs);
+        }
         var go = new GameObject(name);
-        go.SetActive(false);
-        UnityEngine.Object.DontDestroyOnLoad(go);
+        go.transform.SetParent(prefabs.transform, false);
         return go.AddComponent<T>();
     }
 

@@ -16,7 +16,7 @@ namespace UnityEngine
         internal bool destroyed;
         internal float destroyAt = -1;
 
-        public string name { get; set; } = string.Empty;
+        public virtual string name { get; set; } = string.Empty;
 
         public int GetInstanceID() => id;
 
@@ -177,6 +177,17 @@ namespace UnityEngine
         internal GameObject gameObject_;
 
         public GameObject gameObject { get => gameObject_; internal set => gameObject_ = value; }
+
+        /// <summary>컴포넌트의 이름은 그 오브젝트의 이름이다.</summary>
+        public override string name
+        {
+            get => gameObject_ is null ? base.name : gameObject_.name;
+            set
+            {
+                if (gameObject_ is null) base.name = value;
+                else gameObject_.name = value;
+            }
+        }
 
         public Transform transform => gameObject_.transform;
 

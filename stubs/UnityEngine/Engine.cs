@@ -338,7 +338,15 @@ namespace UnityEngine
                 foreach (var item in list) copy.Add(CopyValue(item, map));
                 return copy;
             }
-            if (t.IsDefined(typeof(SerializableAttribute)) || value is UnityEventBase)
+            // 엔진 컴포넌트가 속에 쥔 것(Animation 의 클립 상태 등)도 복사마다 제 것을 가진다.
+            if (value is IDictionary dictionary && t.IsGenericType)
+            {
+                var copy = (IDictionary)Activator.CreateInstance(t);
+                map[value] = copy;
+                foreach (DictionaryEntry entry in dictionary) copy[CopyValue(entry.Key, map)] = CopyValue(entry.Value, map);
+                return copy;
+            }
+            if (t.IsDefined(typeof(SerializableAttribute)) || value is UnityEventBase || IsEngineType(t))
                 return CopyObject(value, map);
             return value;
         }
@@ -556,7 +564,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// 입력 장치: 한 줄에 명령 하나(wait S, 키 이름, hold KEY S, click NAME, rclick NAME, screen, quit)를 읽으며
+        /// 입력 장치: 한 줄에 명령 하나(wait S, 키 이름, hold KEY S, click NAME, rclick NAME, drag FROM TO, type NAME TEXT, screen, until TEXT, quit)를 읽으며
         /// Application.Quit() 또는 입력의 끝까지 플레이어 루프를 돌린다.
         /// </summary>
         public static void Run(TextReader input)
@@ -601,6 +609,9 @@ namespace UnityEngine
                 case "quit":
                     quitRequested = true;
                     return 0;
+                case "until":
+                    Until(arg);
+                    return 0;
                 case "hold":
                     string[] h = arg.Split(' ');
                     Input.Press(ParseKey(h[0]), float.Parse(h[1], System.Globalization.CultureInfo.InvariantCulture));
@@ -609,12 +620,35 @@ namespace UnityEngine
                 case "rclick":
                     Click(arg, parts[0] == "click" ? 0 : 1);
                     return 1;
+                case "drag":
+                    Drag(arg);
+                    return 0;
+                case "type":
+                    TypeInto(arg);
+                    return 1;
                 case "wheel":
                     Input.scroll = float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture);
                     return 1;
                 default:
                     Input.Press(ParseKey(parts[0]), 0);
                     return 1;
+            }
+        }
+
+        /// <summary>화면에 그 글이 보일 때까지(최대 60초) 게임을 돌린다: 보고 나서 누르는 플레이어.</summary>
+        private static void Until(string text)
+        {
+            for (int i = 0; !quitRequested; i++)
+            {
+                var screen = new StringWriter();
+                PrintScreen(screen);
+                if (screen.ToString().Contains(text)) return;
+                if (i >= 3600)
+                {
+                    Console.WriteLine("not seen: " + text);
+                    return;
+                }
+                Frame();
             }
         }
 
@@ -628,24 +662,99 @@ namespace UnityEngine
         /// <summary>그 이름의 활성 오브젝트를 누른다: 포인터 핸들러와 Input 의 마우스 버튼.</summary>
         public static void Click(string name, int button)
         {
-            var target = AllGameObjects().LastOrDefault(g => g.activeInHierarchy && g.name == name);
-            if (target == null)
-            {
-                Console.WriteLine("no active object: " + name);
-                return;
-            }
-            Input.mousePosition = target.transform.position;
+            var target = Point(name, out var position);
+            if (target == null) return;
+            Input.mousePosition = position;
             Input.PressMouse(button);
             var data = new PointerEventData(EventSystem.current)
             {
                 button = (PointerEventData.InputButton)button,
-                position = target.transform.position,
+                position = position,
                 pointerPress = target,
             };
             data.pointerCurrentRaycast = new RaycastResult { gameObject = target };
             ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));
             ExecuteHierarchy<IPointerUpHandler>(target, h => h.OnPointerUp(data));
             ExecuteHierarchy<IPointerClickHandler>(target, h => h.OnPointerClick(data));
+        }
+
+        /// <summary>
+        /// 포인터가 갈 오브젝트와 자리. `X@Y` 는 X 의 가로 자리와 Y 의 높이이고, 누르는 것은 Y 다. Y 는 `A/B`(A 안의 B)일 수 있고,
+        /// A 가 여럿이면 X 의 높이와 같거나 위인 것 가운데 가장 낮은 것, `A#2` 는 그다음 것이다.
+        /// </summary>
+        private static GameObject Point(string name, out Vector3 position)
+        {
+            int at = name.IndexOf('@');
+            var column = Active(at < 0 ? name : name.Substring(0, at)).LastOrDefault();
+            var target = column;
+            if (at >= 0 && column != null)
+            {
+                string[] path = name.Substring(at + 1).Split('/');
+                string[] first = path[0].Split('#');
+                target = Active(first[0]).Where(g => g.transform.position.y >= column.transform.position.y).OrderBy(g => g.transform.position.y)
+                    .ElementAtOrDefault(first.Length > 1 ? int.Parse(first[1]) - 1 : 0);
+                foreach (var part in path.Skip(1))
+                    target = target?.transform.children.Select(c => c.gameObject).FirstOrDefault(g => g.activeInHierarchy && g.name == part);
+            }
+            position = target == null ? default : new Vector3(column.transform.position.x, target.transform.position.y);
+            if (target == null) Console.WriteLine("no active object: " + name);
+            return target;
+        }
+
+        private static IEnumerable<GameObject> Active(string name) => AllGameObjects().Where(g => g.activeInHierarchy && g.name == name);
+
+        /// <summary>FROM 에서 왼쪽 단추를 누른 채 몇 프레임에 걸쳐 TO 로 옮기고 뗀다. 누른 오브젝트가 끌기를 받는다.</summary>
+        private static void Drag(string arg)
+        {
+            const int moves = 4;
+            string[] ends = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            var target = Point(ends[0], out var from);
+            Vector3 to = default;
+            if (target == null || ends.Length < 2 || Point(ends[1], out to) == null) return;
+            Input.mousePosition = from;
+            Input.PressMouse(0, moves + 1);
+            var data = new PointerEventData(EventSystem.current) { position = from, pointerPress = target };
+            ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));
+            Frame();
+            for (int i = 1; i <= moves; i++)
+            {
+                Input.mousePosition = i == moves ? to : from + (to - from) * ((float)i / moves);
+                data.position = Input.mousePosition;
+                ExecuteHierarchy<IDragHandler>(target, h => h.OnDrag(data));
+                Frame();
+            }
+            ExecuteHierarchy<IPointerUpHandler>(target, h => h.OnPointerUp(data));
+            Frame();
+        }
+
+        /// <summary>입력 칸에 글을 치고 Enter 를 누른다(onSubmit, onEndEdit). 드롭다운이면 그 글의 항목을 고른다.</summary>
+        private static void TypeInto(string arg)
+        {
+            string[] parts = arg.Split(' ', 2);
+            string text = parts.Length > 1 ? parts[1] : string.Empty;
+            var field = AllComponents().LastOrDefault(c => c.gameObject.name == parts[0] && c.gameObject.activeInHierarchy
+                && (c is TMPro.TMP_InputField || c is UI.InputField || c is UI.Dropdown || c is TMPro.TMP_Dropdown));
+            switch (field)
+            {
+                case TMPro.TMP_InputField tmp:
+                    tmp.text = text;
+                    tmp.onSubmit.Invoke(text);
+                    tmp.onEndEdit.Invoke(text);
+                    break;
+                case UI.InputField input:
+                    input.text = text;
+                    input.onEndEdit.Invoke(text);
+                    break;
+                case UI.Dropdown drop when drop.options.Any(o => o.text == text):
+                    drop.value = drop.options.FindIndex(o => o.text == text);
+                    break;
+                case TMPro.TMP_Dropdown drop when drop.options.Any(o => o.text == text):
+                    drop.value = drop.options.FindIndex(o => o.text == text);
+                    break;
+                default:
+                    Console.WriteLine("cannot type into " + parts[0] + ": " + text);
+                    break;
+            }
         }
 
         private static void ExecuteHierarchy<T>(GameObject go, Action<T> action)
@@ -669,7 +778,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>활성인 텍스트 컴포넌트의 글을 한 줄씩 `경로: 글` 로 적는다.</summary>
+        /// <summary>활성인 텍스트 컴포넌트의 글과 그림을 한 줄씩 `경로: 글` 로 적는다.</summary>
         public static void PrintScreen(TextWriter writer)
         {
             foreach (var go in AllGameObjects())
@@ -680,11 +789,21 @@ namespace UnityEngine
                     string text = c is UI.Text t && t.enabled ? t.text
                         : c is TMPro.TMP_Text tmp && tmp.enabled ? tmp.text
                         : c is TMPro.TMP_InputField field ? field.text
-                        : c is UI.InputField input ? input.text : null;
+                        : c is UI.InputField input ? input.text
+                        : c is UI.Image image && image.enabled ? ImageText(image) : null;
                     if (string.IsNullOrEmpty(text)) continue;
                     writer.WriteLine(PathOf(go) + ": " + text.Replace("\r", string.Empty).Replace("\n", "\\n"));
                 }
             }
+        }
+
+        /// <summary>그림은 스프라이트의 이름으로, 채우는 그림(게이지)은 채운 만큼으로 읽는다.</summary>
+        private static string ImageText(UI.Image image)
+        {
+            string sprite = image.sprite == null ? null : "[" + image.sprite.name + "]";
+            if (image.type != UI.Image.Type.Filled) return sprite;
+            int percent = (int)Math.Round(image.fillAmount * 100);
+            return percent <= 0 ? null : (sprite == null ? string.Empty : sprite + " ") + percent + "%";
         }
 
         public static string PathOf(GameObject go) => go.transform.parent is null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;

@@ -35,6 +35,7 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> released = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         private static int mouseDownFrame = -1;
+        private static int mouseUpFrame = -1;
         private static int mouseButton;
         internal static float scroll;
         private static float scrollNow;
@@ -48,9 +49,11 @@ namespace UnityEngine
             keys[key] = (Time.frameCount + 1, Time.time + Engine.FrameTime * 1.5f + seconds);
         }
 
-        internal static void PressMouse(int button)
+        /// <summary>마우스 단추를 다음 프레임에 누르고, frames 프레임 뒤에 뗀다.</summary>
+        internal static void PressMouse(int button, int frames = 1)
         {
             mouseDownFrame = Time.frameCount + 1;
+            mouseUpFrame = mouseDownFrame + frames;
             mouseButton = button;
         }
 
@@ -77,7 +80,7 @@ namespace UnityEngine
             keys.Clear();
             released.Clear();
             held.Clear();
-            mouseDownFrame = -1;
+            mouseDownFrame = mouseUpFrame = -1;
             scroll = scrollNow = 0;
         }
 
@@ -93,9 +96,9 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button) => mouseDownFrame == Time.frameCount && mouseButton == button;
 
-        public static bool GetMouseButton(int button) => GetMouseButtonDown(button);
+        public static bool GetMouseButton(int button) => mouseDownFrame <= Time.frameCount && Time.frameCount < mouseUpFrame && mouseButton == button;
 
-        public static bool GetMouseButtonUp(int button) => mouseDownFrame == Time.frameCount - 1 && mouseButton == button;
+        public static bool GetMouseButtonUp(int button) => mouseUpFrame == Time.frameCount && mouseButton == button;
 
         public static float GetAxis(string axisName) => axisName == "Mouse ScrollWheel" ? scrollNow : 0f;
 

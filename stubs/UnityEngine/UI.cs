@@ -86,8 +86,33 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
 
         private bool isOn_;
+        private Graphic graphic_;
+        private ToggleGroup group_;
 
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+        /// <summary>켜졌을 때만 보이는 그래픽(체크 표시).</summary>
+        public Graphic graphic
+        {
+            get => graphic_;
+            set
+            {
+                graphic_ = value;
+                PlayEffect();
+            }
+        }
+
+        /// <summary>같은 그룹에서는 하나만 켜진다.</summary>
+        public ToggleGroup group
+        {
+            get => group_;
+            set
+            {
+                group_?.toggles.Remove(this);
+                group_ = value;
+                group_?.toggles.Add(this);
+            }
+        }
 
         public bool isOn
         {
@@ -96,16 +121,34 @@ namespace UnityEngine.UI
             {
                 if (isOn_ == value) return;
                 isOn_ = value;
+                PlayEffect();
+                if (value && group_ != null)
+                    foreach (var other in group_.toggles.ToArray())
+                        if (other != this) other.isOn = false;
                 onValueChanged.Invoke(value);
             }
         }
 
-        public void SetIsOnWithoutNotify(bool value) => isOn_ = value;
+        public void SetIsOnWithoutNotify(bool value)
+        {
+            isOn_ = value;
+            PlayEffect();
+        }
+
+        private void PlayEffect()
+        {
+            if (graphic_ != null) graphic_.enabled = isOn_;
+        }
 
         public void OnPointerClick(PointerEventData eventData)
         {
             if (interactable && eventData.button == PointerEventData.InputButton.Left) isOn = !isOn;
         }
+    }
+
+    public class ToggleGroup : Behaviour
+    {
+        internal readonly List<Toggle> toggles = new List<Toggle>();
     }
 
     public class Slider : Selectable
@@ -157,6 +200,9 @@ namespace UnityEngine.UI
         public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
+        /// <summary>고른 항목의 글을 보이는 글.</summary>
+        public Text captionText { get; set; }
+
         public int value
         {
             get => value_;
@@ -165,6 +211,7 @@ namespace UnityEngine.UI
                 int v = Mathf.Clamp(value, 0, Math.Max(0, options.Count - 1));
                 if (v == value_) return;
                 value_ = v;
+                RefreshShownValue();
                 onValueChanged.Invoke(v);
             }
         }
@@ -173,9 +220,19 @@ namespace UnityEngine.UI
         {
             options.Clear();
             value_ = 0;
+            RefreshShownValue();
         }
 
-        public void AddOptions(List<string> texts) => options.AddRange(texts.Select(t => new OptionData(t)));
+        public void AddOptions(List<string> texts)
+        {
+            options.AddRange(texts.Select(t => new OptionData(t)));
+            RefreshShownValue();
+        }
+
+        public void RefreshShownValue()
+        {
+            if (captionText != null) captionText.text = value_ < options.Count ? options[value_].text : string.Empty;
+        }
     }
 
     public class InputField : Selectable
@@ -197,7 +254,31 @@ namespace UnityEngine.UI
 
     public sealed class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
-    public sealed class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public sealed class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+        /// <summary>
+        /// 켜진 자식(ignoreLayout 이 아닌)을 위에서 아래로 같은 높이로 나눠 놓는다: 자식의 높이를 정하고 늘리는 설정,
+        /// Unity 처럼 프레임마다 다시 놓는다.
+        /// </summary>
+        internal override void Tick(float deltaTime)
+        {
+            var rect = (RectTransform)transform;
+            var children = transform.children.Where(c => c.gameObject.activeSelf && !(c.GetComponent<LayoutElement>()?.ignoreLayout ?? false)).Cast<RectTransform>().ToArray();
+            if (children.Length == 0) return;
+            float height = (rect.sizeDelta.y - spacing * (children.Length - 1)) / children.Length;
+            float top = (1 - rect.pivot.y) * rect.sizeDelta.y;
+            for (int i = 0; i < children.Length; i++)
+            {
+                children[i].sizeDelta = new Vector2(children[i].sizeDelta.x, height);
+                children[i].localPosition = new Vector3(children[i].localPosition.x, top - i * (height + spacing) - (1 - children[i].pivot.y) * height, 0);
+            }
+        }
+    }
+
+    public sealed class LayoutElement : Behaviour
+    {
+        public bool ignoreLayout { get; set; }
+    }
 
     public sealed class ScrollRect : Behaviour
     {
@@ -295,6 +376,9 @@ namespace TMPro
         public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
+        /// <summary>고른 항목의 글을 보이는 글.</summary>
+        public TMP_Text captionText { get; set; }
+
         public int value
         {
             get => value_;
@@ -303,6 +387,7 @@ namespace TMPro
                 int v = Mathf.Clamp(value, 0, System.Math.Max(0, options.Count - 1));
                 if (v == value_) return;
                 value_ = v;
+                RefreshShownValue();
                 onValueChanged.Invoke(v);
             }
         }
@@ -311,9 +396,19 @@ namespace TMPro
         {
             options.Clear();
             value_ = 0;
+            RefreshShownValue();
         }
 
-        public void AddOptions(List<string> texts) => options.AddRange(texts.Select(t => new OptionData(t)));
+        public void AddOptions(List<string> texts)
+        {
+            options.AddRange(texts.Select(t => new OptionData(t)));
+            RefreshShownValue();
+        }
+
+        public void RefreshShownValue()
+        {
+            if (captionText != null) captionText.text = value_ < options.Count ? options[value_].text : string.Empty;
+        }
     }
 }
 

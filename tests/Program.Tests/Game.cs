@@ -21,7 +21,7 @@ public sealed class Game : IDisposable
 
     public Game() => Directory.CreateDirectory(Data);
 
-    public string Run(string script, string scene = null)
+    public string Run(string script, string scene = null, params string[] args)
     {
         var start = new ProcessStartInfo("dotnet")
         {
@@ -38,6 +38,7 @@ public sealed class Game : IDisposable
             start.ArgumentList.Add("--scene");
             start.ArgumentList.Add(scene);
         }
+        foreach (var arg in args) start.ArgumentList.Add(arg);
         start.Environment["UNITY_HOSTS"] = Server == null ? string.Empty : "patchserver.example=" + Server;
         using var process = Process.Start(start);
         var error = process.StandardError.ReadToEndAsync();

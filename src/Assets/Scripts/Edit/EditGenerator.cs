@@ -338,7 +338,7 @@ public class EditGenerator : Generator
 
                     editLine.SetPreviewPosition(previewNote);
 
-                    float end = previewNote.rect.localPosition.y - rect.localPosition.y - syncPivot.localPosition.y;
+                    float end = syncPivot.InverseTransformPoint(previewNote.rect.position).y;
 
                     double startMilliSec = music.HeightToMilliSec(start);
                     double endMilliSec = music.HeightToMilliSec(end);

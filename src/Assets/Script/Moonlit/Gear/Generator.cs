@@ -97,9 +97,9 @@ public abstract class Generator : MonoBehaviour
                 break;
         }
 
-        for (int i = 0; i < bundle.sheet.notes.Length; i++)
+        foreach (NoteData note in bundle.sheet.notes)
         {
-            NoteData data = bundle.sheet.notes[i];
+            NoteData data = note;
             data.index = mapIndex[data.index];
             CreateNote(data.type == NOTE.Single ? notePrefab : longNotePrefab, data);
         }

@@ -2,8 +2,9 @@ using System;
 using System.Collections;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
-public class Popup : Singleton<Popup>
+public class Popup : Singleton<Popup>, IPointerClickHandler
 {
     public bool IsShowing { get; private set; }
 
@@ -17,6 +18,7 @@ public class Popup : Singleton<Popup>
     private int buttonCount;
     private int index;
     private Coroutine coPopup;
+    private bool isClicked;
 
     protected void Start()
     {
@@ -64,6 +66,7 @@ public class Popup : Singleton<Popup>
 
         SwitchPopup(true);
         SelectButton(0);
+        isClicked = false;
 
         if (coPopup != null)
             StopCoroutine(coPopup);
@@ -75,7 +78,7 @@ public class Popup : Singleton<Popup>
         // 팝업을 연 키 입력은 무시
         yield return null;
 
-        while (!Input.GetKeyDown(KeyCode.Return))
+        while (!Input.GetKeyDown(KeyCode.Return) && !isClicked)
         {
             if (Input.GetKeyDown(KeyCode.LeftArrow))
                 SelectButton(index - 1);
@@ -97,6 +100,15 @@ public class Popup : Singleton<Popup>
         coPopup = null;
 
         callback?.Invoke(selected);
+    }
+
+    /// <summary>버튼을 누르면 그 버튼을 고르고 Return 처럼 닫는다.</summary>
+    public void OnPointerClick(PointerEventData eventData)
+    {
+        int clicked = Array.FindIndex(buttonTexts, text => text.gameObject == eventData.pointerPress);
+        if (clicked < 0 || clicked >= buttonCount) return;
+        SelectButton(clicked);
+        isClicked = true;
     }
 
     private void SelectButton(int index)

@@ -168,7 +168,7 @@ public class MusicSheet
     {
         string path = Paths.GetMusicFilePath(folder, fileName, "txt");
         SheetData tempData = data;
-        using (StreamReader str = new StreamReader(path))
+        using (StreamReader str = File.Exists(path) ? new StreamReader(path) : null)
         {
             try
             {
