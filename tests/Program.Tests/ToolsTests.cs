@@ -16,7 +16,7 @@ public class ToolsTests
         File.WriteAllText(chart, json);
         int files = Directory.GetDirectories(game.Music).Sum(d => Directory.GetFiles(d, "*.txt").Length + Directory.GetFiles(d, "*.info").Length);
 
-        string output = game.Run("wait 8\nscreen\nwait 4", "Converter");
+        string output = game.Run("until 성공적으로\nscreen\nwait 4", "Converter");
 
         Assert.Contains($"Converter/commantText: 총 {files}의 파일을\\n성공적으로 변환했습니다.", output);
         Assert.Contains("Application.Quit", output);
