@@ -102,6 +102,11 @@ public class MenuWindow : MonoBehaviour
     private bool IsTopMenu()
     {
         openMenus.RemoveAll(menu => menu == null || !menu.enabled || !menu.gameObject.activeInHierarchy);
+
+        // 팝업이 떠 있는 동안은 팝업이 입력을 받음
+        if (Windows.openWindows.Exists(window => window != null && window.GetComponent<Popup>() != null))
+            return false;
+
         return openMenus.Count > 0 && openMenus[openMenus.Count - 1] == this;
     }
 

@@ -69,9 +69,24 @@ public static partial class Scenes
     /// <summary>게임: 노트 필드, 기어, 판정, 게임 오버, 카드, 일시정지.</summary>
     private static void Game()
     {
+        var generator = PlayField<NoteGenerator, CardSe, GearBox>("Game");
+        var root = generator.transform.parent;
+        var over = Add<GameOver>("GameOver", root);
+        Label(over.transform, "GAME OVER");
+        var menu = Get<GameObject>(over, "menuWindow").AddComponent<MenuWindow>();
+        MenuButton<TitleButtonUI>(menu, "Retry", () => generator.OnCloseOption("retry"));
+        MenuButton<TitleButtonUI>(menu, "Select", () => generator.OnCloseOption("goSelect"));
+        Chain(menu);
+        Set(generator, "gameOver", over);
+        Handler(root, Option.SCENE.Game, generator.OnOpenOption, generator.OnCloseOption);
+    }
+
+    /// <summary>노트를 치는 화면: 노트 필드, 기어, 판정, 카드와 그 소리, 효과, 타이머(게임 오버와 일시정지는 씬마다 더한다).</summary>
+    private static T PlayField<T, TSe, TBox>(string name) where T : NoteGenerator where TSe : CardSe where TBox : GearBox
+    {
         HitSound();
-        var root = Obj("Game").transform;
-        var generator = Add<NoteGenerator>("NoteField", root);
+        var root = Obj(name).transform;
+        var generator = Add<T>("NoteField", root);
         NoteField(generator);
         Label(Get<GameObject>(generator, "autoModePanel").transform, "AUTO PLAY");
 
@@ -80,18 +95,10 @@ public static partial class Scenes
         Get<UnityEvent>(judgement, "onMissNote").AddListener(generator.OnNoteMiss);
         Get<UnityEvent>(judgement, "onEndJudge").AddListener(generator.OnEndJudgement);
 
-        var over = Add<GameOver>("GameOver", root);
-        Label(over.transform, "GAME OVER");
-        var menu = Get<GameObject>(over, "menuWindow").AddComponent<MenuWindow>();
-        MenuButton<TitleButtonUI>(menu, "Retry", () => generator.OnCloseOption("retry"));
-        MenuButton<TitleButtonUI>(menu, "Select", () => generator.OnCloseOption("goSelect"));
-        Chain(menu);
-        Set(generator, "gameOver", over);
-
         var cards = Add<CardActivator>("CardActivator", root);
         Set(cards, "activePanels", Enumerable.Range(0, 3).Select(i => Add<CardActivePanel>("CardPanel" + i, cards.transform, false)).ToArray());
         Set(generator, "cardActivator", cards);
-        var cardSe = Add<CardSe>("CardSe", root);
+        var cardSe = Add<TSe>("CardSe", root);
         Set(cardSe, "seEffect", SharedAssets.seEffect);
         Set(cardSe, "clips", new[] { "ActiveCard", "Recovery", "ShieldActive", "IneBoss" }.Select(n => SharedAssets.Clip(n)).ToArray());
         Set(generator, "cardSe", cardSe);
@@ -104,8 +111,8 @@ public static partial class Scenes
         var timer = Add<GameTimer>("GameTimer", root);
         Move(timer, "timerText", Get<GameObject>(timer, "timerPanel").transform);
 
-        Set(Add<GearBox>("GearBox", root), "gearContents", new[] { "gearBackPivot", "gearBasePivot" }.Select(p => Get<RectTransform>(generator, p)).ToArray());
-        Handler(root, Option.SCENE.Game, generator.OnOpenOption, generator.OnCloseOption);
+        Set(Add<TBox>("GearBox", root), "gearContents", new[] { "gearBackPivot", "gearBasePivot" }.Select(p => Get<RectTransform>(generator, p)).ToArray());
+        return generator;
     }
 
     /// <summary>타격음 재생기(SE_HIT 순서의 소리): 노트를 치거나 미리 보는 씬에 둔다.</summary>
@@ -174,7 +181,7 @@ public static partial class Scenes
     }
 
     /// <summary>새 자식으로 채운 필드를 자기 오브젝트의 컴포넌트로 바꾼다(애니메이션 이벤트는 자기 오브젝트로 간다).</summary>
-    private static T Own<T>(Component target, string field) where T : Component
+    public static T Own<T>(Component target, string field) where T : Component
     {
         Object.Destroy(((Component)Field(target, field).GetValue(target)).gameObject);
         var own = target.gameObject.AddComponent<T>();

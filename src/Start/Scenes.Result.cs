@@ -12,6 +12,7 @@ public static partial class Scenes
         root.AddComponent<UnityEngine.Video.VideoPlayer>();
         root.AddComponent<AudioSource>().clip = SharedAssets.Clip("Result", 8f);
         var manager = root.AddComponent<ResultManager>();
+        Set(manager, "talkerPrefab", SharedAssets.talker);
 
         var info = Add<ResultMusicInfo>("MusicInfo", root.transform);
         var panel = Get<GameObject>(info, "panel").transform;

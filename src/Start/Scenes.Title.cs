@@ -24,6 +24,9 @@ public static partial class Scenes
         MenuButton<TitleButtonUI>(panel1, "Credit", title.OpenCredit);
         MenuButton<TitleButtonUI>(panel1, "Exit", title.ExitGame);
         Chain(panel1);
+        // 첫 메뉴에서 ESC 는 옵션(다른 메뉴에서는 앞 메뉴로)
+        panel1.onClose.AddListener(title.OpenOption);
+        HitSound();
 
         // 2: 새 스토리, 이어하기
         MenuButton<TitleButtonUI>(panel2, "StoryNew", () => Swap(panel2, panel3));
@@ -59,15 +62,17 @@ public static partial class Scenes
         var button = Add<T>(label, window.transform);
         Add<TMPro.TextMeshProUGUI>("Label", button.transform).text = label;
         if (onSubmit != null) button.onSubmit.AddListener(onSubmit);
-        if (button is TitleButtonUI)
-        {
-            // 고른 버튼의 표시
-            var mark = Add<TMPro.TextMeshProUGUI>("Selected", button.transform, false);
-            mark.text = "▶";
-            Get<UnityEvent>(button, "onSelected").AddListener(() => mark.gameObject.SetActive(true));
-            Get<UnityEvent>(button, "onDeselected").AddListener(() => mark.gameObject.SetActive(false));
-        }
+        if (button is TitleButtonUI title) Mark(title);
         return button;
+    }
+
+    /// <summary>고른 버튼의 표시(▶).</summary>
+    public static void Mark(TitleButtonUI button)
+    {
+        var mark = Add<TMPro.TextMeshProUGUI>("Selected", button.transform, false);
+        mark.text = "▶";
+        Get<UnityEvent>(button, "onSelected").AddListener(() => mark.gameObject.SetActive(true));
+        Get<UnityEvent>(button, "onDeselected").AddListener(() => mark.gameObject.SetActive(false));
     }
 
     /// <summary>창의 버튼을 위아래로 잇는다.</summary>
@@ -95,11 +100,14 @@ public static partial class Scenes
         {
             var developer = MenuButton<Developer>(window, "Developer" + i.ToString("00"), null);
             Get<TMPro.TMP_Text>(developer, "nameText").text = "팀원" + i.ToString("00");
+            Get<UnityEngine.UI.Image>(developer, "oneImage").sprite = SharedAssets.Sprite("developer" + i.ToString("00"));
             developer.onSubmit.AddListener(developer.OnSelectDeveloper);
             return developer;
         }).ToArray();
-        Set(developers[0], "changeSprite", SharedAssets.Sprite("developer_egg"));
+        foreach (var developer in developers.Take(2)) Set(developer, "changeSprite", SharedAssets.Sprite("developer_egg"));
         Set(window, "developers", developers);
+        Set(window, "textAnim", Add<TextAnimation>("textAnim", window.transform));
+        Label(Get<GameObject>(window, "nextIcon").transform, "▼");
         Chain(window);
         window.onClose.AddListener(() =>
         {
