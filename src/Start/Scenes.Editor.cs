@@ -58,7 +58,7 @@ public static partial class Scenes
         Add<Judgement>("Judgement", gear.transform).SetupJudgeLine(gearBack.GetJudgeLines());
         Add<ComboUI>("ComboUI", gear.transform);
         Set(Add<JudgeUI>("JudgeUI", gear.transform), "judgeColors", new JudgeUI.JudgeColor[5]);
-        Set(Add<DirectWav>("DirectWav", root.transform), "hitClips", Enum.GetNames(typeof(SE_HIT)).Select(n => SharedAssets.Clip(n)).ToArray());
+        Set(Add<DirectWav>("DirectWav", root.transform), "hitClips", SharedAssets.hitClips);
 
         // 생성기: 시간만큼 아래로 흐르고, 싱크 피벗 아래에 박자 칸과 노트, 누른 자리(startLine)가 있다.
         var generator = Add<EditGenerator>("Generator", gear.transform);

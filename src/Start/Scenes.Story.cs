@@ -17,6 +17,7 @@ public static partial class Scenes
     /// <summary>스토리 화면: 대화, 스테이지와 목숨, 체력, 곡 정보(미션과 보스 스킬), 가진 카드(Tab), 튜토리얼, 로딩.</summary>
     private static void StoryMainScene()
     {
+        HitSound();
         var root = Obj("StoryMain").transform;
         var main = Add<StoryMain>("StoryMain", root);
         Clip(main.gameObject.AddComponent<Animation>(), "StoryMain_Start", 1f, "OnEndFadeIn");

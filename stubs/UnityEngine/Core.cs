@@ -18,8 +18,6 @@ namespace UnityEngine
 
         public virtual string name { get; set; } = string.Empty;
 
-        public int GetInstanceID() => id;
-
         public override string ToString() => name + " (" + GetType().Name + ")";
 
         public static bool operator ==(Object a, Object b)
@@ -50,7 +48,7 @@ namespace UnityEngine
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if (go == null) return;
-            go.transform.root.gameObject.sceneHandle = Scene.DontDestroyOnLoadHandle;
+            go.transform.root.gameObject.sceneHandle = SceneManager.DontDestroyOnLoadHandle;
         }
 
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
@@ -105,12 +103,6 @@ namespace UnityEngine
 
         public bool activeInHierarchy => !destroyed && activeSelf_ && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
 
-        public Scene scene => new Scene(transform.root.gameObject.sceneHandle);
-
-        public string tag { get; set; } = "Untagged";
-
-        public int layer { get; set; }
-
         public GameObject gameObject => this;
 
         public void SetActive(bool value)
@@ -155,21 +147,6 @@ namespace UnityEngine
             foreach (Transform child in go.transform) Collect(child.gameObject, includeInactive, list);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
-
-        public void SendMessage(string methodName, object value = null) => Engine.SendMessage(this, methodName, value);
-
-        public bool CompareTag(string tag) => this.tag == tag;
-
-        public static GameObject Find(string name) => Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
     }
 
     public class Component : Object
@@ -191,29 +168,11 @@ namespace UnityEngine
 
         public Transform transform => gameObject_.transform;
 
-        public string tag { get => gameObject_.tag; set => gameObject_.tag = value; }
-
         public T GetComponent<T>() => gameObject_.GetComponent<T>();
-
-        public Component GetComponent(Type type) => gameObject_.GetComponent(type);
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public T[] GetComponents<T>() => gameObject_.GetComponents<T>();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject_.GetComponentInChildren<T>(includeInactive);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject_.GetComponentsInChildren<T>(includeInactive);
-
-        public T GetComponentInParent<T>() => gameObject_.GetComponentInParent<T>();
-
-        public void SendMessage(string methodName, object value = null) => gameObject_.SendMessage(methodName, value);
-
-        public bool CompareTag(string tag) => gameObject_.CompareTag(tag);
     }
 
     public class Behaviour : Component
@@ -247,8 +206,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, routine);
 
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
-
-        public void StopAllCoroutines() => Engine.StopCoroutine(this, null);
 
         public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time);
 
@@ -296,14 +253,6 @@ namespace UnityEngine
             set => localRotation = Quaternion.Euler(value);
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => localRotation.eulerAngles;
-            set => localRotation = Quaternion.Euler(value);
-        }
-
-        public Vector3 lossyScale => parent_ is null ? localScale : Vector3.Scale(parent_.lossyScale, localScale);
-
         public Transform parent
         {
             get => parent_;
@@ -311,8 +260,6 @@ namespace UnityEngine
         }
 
         public Transform root => parent_ is null ? this : parent_.root;
-
-        public int childCount => children.Count;
 
         public Transform GetChild(int index) => children[index];
 
@@ -347,8 +294,6 @@ namespace UnityEngine
             return t;
         }
 
-        public int GetSiblingIndex() => parent_ is null ? 0 : parent_.children.IndexOf(this);
-
         public void SetSiblingIndex(int index)
         {
             if (parent_ is null) return;
@@ -356,11 +301,7 @@ namespace UnityEngine
             parent_.children.Insert(Math.Clamp(index, 0, parent_.children.Count), this);
         }
 
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void Translate(Vector3 translation) => position += translation;
 
         public void Rotate(Vector3 eulers) => localRotation = Quaternion.Euler(localRotation.eulerAngles + eulers);
 
@@ -377,23 +318,8 @@ namespace UnityEngine
     {
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-
-        public Vector2 anchoredPosition
-        {
-            get => localPosition;
-            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-        }
 
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
-
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-        {
-            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
-        }
-
-        public enum Axis { Horizontal, Vertical }
 
         /// <summary>월드 좌표의 네 모서리: 왼쪽 아래부터 시계 방향.</summary>
         public void GetWorldCorners(Vector3[] fourCornersArray)
@@ -420,32 +346,6 @@ namespace UnityEngine
     public sealed class HeaderAttribute : Attribute
     {
         public HeaderAttribute(string header) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class TooltipAttribute : Attribute
-    {
-        public TooltipAttribute(string tooltip) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : Attribute
-    {
-        public RangeAttribute(float min, float max) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class TextAreaAttribute : Attribute
-    {
-        public TextAreaAttribute() { }
-        public TextAreaAttribute(int minLines, int maxLines) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SpaceAttribute : Attribute
-    {
-        public SpaceAttribute() { }
-        public SpaceAttribute(float height) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

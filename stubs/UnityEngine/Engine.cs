@@ -273,8 +273,6 @@ namespace UnityEngine
         {
             var go = new GameObject(source.name);
             map[source] = go;
-            go.tag = source.tag;
-            go.layer = source.layer;
             go.activeSelf_ = source.activeSelf_;
             var t = (RectTransform)go.transform;
             var st = (RectTransform)source.transform;
@@ -521,9 +519,8 @@ namespace UnityEngine
         {
             EnsureContext();
             Time.frameCount++;
-            Time.deltaTime = FrameTime * Time.timeScale;
+            Time.deltaTime = FrameTime;
             Time.time += Time.deltaTime;
-            Time.realtimeSinceStartup += FrameTime;
             Input.BeginFrame();
 
             context.RunPending();

@@ -13,18 +13,6 @@ namespace UnityEngine.SceneManagement
         Additive,
     }
 
-    public struct Scene
-    {
-        internal const int DontDestroyOnLoadHandle = -1;
-        internal readonly int handle;
-
-        internal Scene(int handle) => this.handle = handle;
-
-        public string name => SceneManager.NameOf(handle);
-
-        public bool isLoaded => SceneManager.loaded.ContainsKey(handle);
-    }
-
     /// <summary>
     /// 씬은 저장된 파일이 아니라 시작부가 등록한 빌더(이름 → 오브젝트를 만드는 함수)로 만든다.
     /// 단일 로드는 DontDestroyOnLoad 가 아닌 모든 오브젝트를 먼저 없앤다.
@@ -32,6 +20,8 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
+
+        internal const int DontDestroyOnLoadHandle = -1;
 
         internal static readonly Dictionary<int, string> loaded = new Dictionary<int, string>();
         private static readonly List<(string name, LoadSceneMode mode, bool unload, AsyncOperation op)> requests = new List<(string, LoadSceneMode, bool, AsyncOperation)>();
@@ -41,10 +31,6 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>지금 만들어지는 오브젝트가 속할 씬.</summary>
         internal static int CreationSceneHandle => buildingHandle != 0 ? buildingHandle : activeHandle;
-
-        internal static string NameOf(int handle) => handle == Scene.DontDestroyOnLoadHandle ? "DontDestroyOnLoad" : loaded.TryGetValue(handle, out var n) ? n : string.Empty;
-
-        public static Scene GetActiveScene() => new Scene(activeHandle);
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 
@@ -86,7 +72,7 @@ namespace UnityEngine.SceneManagement
             }
             if (mode == LoadSceneMode.Single)
             {
-                foreach (var root in Engine.roots.Where(r => r.sceneHandle != Scene.DontDestroyOnLoadHandle).ToArray())
+                foreach (var root in Engine.roots.Where(r => r.sceneHandle != DontDestroyOnLoadHandle).ToArray())
                     Engine.DestroyNow(root);
                 loaded.Clear();
             }
@@ -203,8 +189,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public bool isDone { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
-        public string error { get; private set; }
-        public long responseCode { get; private set; }
         public ulong downloadedBytes => (ulong)(downloadHandler?.data?.Length ?? 0);
 
         private UnityWebRequest(string url, DownloadHandler handler)
@@ -224,23 +208,19 @@ namespace UnityEngine.Networking
                 if (Uri.TryCreate(url, UriKind.Absolute, out var uri) && (uri.Scheme == "http" || uri.Scheme == "https"))
                 {
                     using var response = client.GetAsync(MapHost(uri)).GetAwaiter().GetResult();
-                    responseCode = (long)response.StatusCode;
                     downloadHandler.data = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
                     result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
-                    if (!response.IsSuccessStatusCode) error = "HTTP/1.1 " + responseCode;
                 }
                 else
                 {
                     string path = url.StartsWith("file://") ? new Uri(url).LocalPath : url;
                     downloadHandler.data = File.ReadAllBytes(path);
                     if (downloadHandler is DownloadHandlerAudioClip audio) audio.path = path;
-                    responseCode = 200;
                     result = Result.Success;
                 }
             }
             catch (Exception e) when (e is HttpRequestException || e is IOException || e is UnauthorizedAccessException || e is System.Threading.Tasks.TaskCanceledException)
             {
-                error = "Cannot connect to destination host";
                 result = Result.ConnectionError;
             }
             isDone = true;

@@ -56,9 +56,7 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool isPlaying { get; private set; }
 
         public float time
@@ -127,7 +125,6 @@ namespace UnityEngine
         public string functionName;
         public string stringParameter;
         public int intParameter;
-        public float floatParameter;
     }
 
     public sealed class AnimationClip : Object
@@ -148,12 +145,6 @@ namespace UnityEngine
         public float time { get; set; }
         public string name => clip.name;
         public float length => clip.length;
-
-        public float normalizedTime
-        {
-            get => clip.length > 0 ? time / clip.length : 1f;
-            set => time = value * clip.length;
-        }
     }
 
     /// <summary>이름으로 재생하는 애니메이션: 자리표시 클립의 길이만큼 재생한 뒤, 시작부가 붙인 애니메이션 이벤트를 보낸다.</summary>
@@ -176,8 +167,6 @@ namespace UnityEngine
             if (this.clip == null) this.clip = clip;
         }
 
-        public AnimationClip GetClip(string name) => states.TryGetValue(name, out var s) ? s.clip : null;
-
         private AnimationState State(string name)
         {
             if (!states.TryGetValue(name, out var state))
@@ -198,8 +187,6 @@ namespace UnityEngine
             if (playing.clip.length <= 0) Finish();
             return true;
         }
-
-        public bool IsPlaying(string name) => playing != null && playing.name == name;
 
         public void Stop()
         {
@@ -258,8 +245,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class RenderTexture : Texture { }
-
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
@@ -300,7 +285,6 @@ namespace UnityEngine.Audio
 {
     public sealed class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer { get; internal set; }
     }
 
     /// <summary>노출된 매개변수(이름)의 값만 가지는 믹서.</summary>
@@ -326,12 +310,6 @@ namespace UnityEngine.Audio
 
 namespace UnityEngine.Video
 {
-    public enum VideoSource
-    {
-        VideoClip,
-        Url,
-    }
-
     /// <summary>영상은 그리지 않는다: url 이 있는 파일이면 준비되고, 재생 시간만 흐른다.</summary>
     public sealed class VideoPlayer : Behaviour
     {

@@ -16,16 +16,11 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup { get; internal set; }
-        public static float unscaledDeltaTime => Engine.FrameTime;
-
         internal static void Reset()
         {
-            time = deltaTime = realtimeSinceStartup = 0;
+            time = deltaTime = 0;
             frameCount = 0;
-            timeScale = 1f;
         }
     }
 
@@ -147,8 +142,6 @@ namespace UnityEngine
     {
         public static void Log(object message) => Console.WriteLine(message);
 
-        public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
-
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
 
         public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
@@ -161,14 +154,6 @@ namespace UnityEngine
         public int refreshRate;
 
         public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
-    }
-
-    public enum FullScreenMode
-    {
-        ExclusiveFullScreen,
-        FullScreenWindow,
-        MaximizedWindow,
-        Windowed,
     }
 
     /// <summary>그려지지 않는 대역 화면: 몇 가지 해상도를 가진다.</summary>
@@ -191,8 +176,6 @@ namespace UnityEngine
             Screen.height = height;
             fullScreen = fullscreen;
         }
-
-        public static void SetResolution(int width, int height, FullScreenMode mode) => SetResolution(width, height, mode != FullScreenMode.Windowed);
     }
 
     public enum CursorLockMode
@@ -229,7 +212,6 @@ namespace UnityEngine
 
         public Vector3 ScreenToWorldPoint(Vector3 position) => position;
 
-        public Vector3 WorldToScreenPoint(Vector3 position) => position;
     }
 
     /// <summary>게임 폴더(dataPath 의 부모)의 PlayerPrefs.json 한 파일에 저장되는 설정.</summary>
@@ -261,12 +243,6 @@ namespace UnityEngine
         public static bool HasKey(string key) => Values.ContainsKey(key);
 
         public static void DeleteKey(string key) => dirty |= Values.Remove(key);
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            dirty = true;
-        }
 
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
 
@@ -333,12 +309,6 @@ namespace UnityEngine
             var obj = JsonConvert.DeserializeObject(json, type, settings);
             Fill(obj, 0);
             return obj;
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            JsonConvert.PopulateObject(json, objectToOverwrite, settings);
-            Fill(objectToOverwrite, 0);
         }
 
         /// <summary>Unity 처럼 null 인 배열, 리스트, 직렬화 클래스, 문자열을 빈 값으로 채운다.</summary>

@@ -14,8 +14,6 @@ namespace UnityEngine
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
     }
-
-    public sealed class Canvas : Behaviour { }
 }
 
 namespace UnityEngine.UI
@@ -34,7 +32,6 @@ namespace UnityEngine.UI
 
         public Sprite sprite { get; set; }
         public float fillAmount { get; set; } = 1f;
-        public bool preserveAspect { get; set; }
         public Type type { get; set; }
     }
 
@@ -129,12 +126,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            isOn_ = value;
-            PlayEffect();
-        }
-
         private void PlayEffect()
         {
             if (graphic_ != null) graphic_.enabled = isOn_;
@@ -160,7 +151,6 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
-        public bool wholeNumbers { get; set; }
 
         public float value
         {
@@ -168,20 +158,12 @@ namespace UnityEngine.UI
             set
             {
                 float v = Mathf.Clamp(value, minValue, maxValue);
-                if (wholeNumbers) v = Mathf.Round(v);
                 if (v == value_) return;
                 value_ = v;
                 onValueChanged.Invoke(v);
             }
         }
 
-        public float normalizedValue
-        {
-            get => maxValue == minValue ? 0 : (value - minValue) / (maxValue - minValue);
-            set => this.value = minValue + value * (maxValue - minValue);
-        }
-
-        public void SetValueWithoutNotify(float value) => value_ = Mathf.Clamp(value, minValue, maxValue);
     }
 
     public class Dropdown : Selectable
@@ -280,13 +262,6 @@ namespace UnityEngine.UI
         public bool ignoreLayout { get; set; }
     }
 
-    public sealed class ScrollRect : Behaviour
-    {
-        public float verticalNormalizedPosition { get; set; } = 1f;
-        public float horizontalNormalizedPosition { get; set; }
-        public RectTransform content { get; set; }
-    }
-
     /// <summary>포인터 위치 아래의 켜진 그래픽을 찾는다.</summary>
     public sealed class GraphicRaycaster : Behaviour
     {
@@ -319,13 +294,11 @@ namespace TMPro
             set => color = new Color(color.r, color.g, color.b, value);
         }
 
-        public int maxVisibleCharacters { get; set; } = 99999;
         public VertexGradient colorGradient { get; set; }
 
         /// <summary>글자 수와 글자 크기로 어림한 너비.</summary>
         public float preferredWidth => string.IsNullOrEmpty(text) ? 0 : text.Length * fontSize * 0.6f;
 
-        public void SetText(string text) => this.text = text;
     }
 
     public class TextMeshProUGUI : TMP_Text { }
@@ -346,8 +319,6 @@ namespace TMPro
         }
     }
 
-    public class TextMeshPro : TMP_Text { }
-
     public class TMP_InputField : Selectable
     {
         public class SubmitEvent : UnityEvent<string> { }
@@ -357,7 +328,6 @@ namespace TMPro
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public bool isFocused => EventSystem.current.currentSelectedGameObject == gameObject;
 
-        public void ActivateInputField() => Select();
     }
 
     public class TMP_Dropdown : Selectable
@@ -425,10 +395,6 @@ namespace UnityEngine.Events
     {
         protected readonly List<Delegate> listeners = new List<Delegate>();
 
-        public void RemoveAllListeners() => listeners.Clear();
-
-        public int GetListenerCount() => listeners.Count;
-
         protected void InvokeAll(params object[] args)
         {
             foreach (var l in listeners.ToArray())
@@ -450,8 +416,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => listeners.Add(call);
 
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-
         public void Invoke() => InvokeAll();
     }
 
@@ -459,8 +423,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
 
         public void Invoke(T0 arg0) => InvokeAll(arg0);
     }
