@@ -730,7 +730,7 @@ namespace UnityEngine
             string[] parts = arg.Split(' ', 2);
             string text = parts.Length > 1 ? parts[1] : string.Empty;
             var field = AllComponents().LastOrDefault(c => c.gameObject.name == parts[0] && c.gameObject.activeInHierarchy
-                && (c is TMPro.TMP_InputField || c is UI.InputField || c is UI.Dropdown || c is TMPro.TMP_Dropdown));
+                && (c is TMPro.TMP_InputField || c is UI.InputField || c is UI.DropdownBase));
             switch (field)
             {
                 case TMPro.TMP_InputField tmp:
@@ -742,10 +742,7 @@ namespace UnityEngine
                     input.text = text;
                     input.onEndEdit.Invoke(text);
                     break;
-                case UI.Dropdown drop when drop.options.Any(o => o.text == text):
-                    drop.value = drop.options.FindIndex(o => o.text == text);
-                    break;
-                case TMPro.TMP_Dropdown drop when drop.options.Any(o => o.text == text):
+                case UI.DropdownBase drop when drop.options.Any(o => o.text == text):
                     drop.value = drop.options.FindIndex(o => o.text == text);
                     break;
                 default:

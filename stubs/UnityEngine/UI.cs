@@ -166,7 +166,8 @@ namespace UnityEngine.UI
 
     }
 
-    public class Dropdown : Selectable
+    /// <summary>드롭다운(UI 와 TextMeshPro)의 같은 몫: 항목 글의 목록과 고른 번호.</summary>
+    public abstract class DropdownBase : Selectable
     {
         public class OptionData
         {
@@ -181,9 +182,6 @@ namespace UnityEngine.UI
 
         public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
-
-        /// <summary>고른 항목의 글을 보이는 글.</summary>
-        public Text captionText { get; set; }
 
         public int value
         {
@@ -211,9 +209,19 @@ namespace UnityEngine.UI
             RefreshShownValue();
         }
 
-        public void RefreshShownValue()
+        public void RefreshShownValue() => ShowCaption(value_ < options.Count ? options[value_].text : string.Empty);
+
+        /// <summary>고른 항목의 글을 보이는 글에 쓴다.</summary>
+        protected abstract void ShowCaption(string text);
+    }
+
+    public class Dropdown : DropdownBase
+    {
+        public Text captionText { get; set; }
+
+        protected override void ShowCaption(string text)
         {
-            if (captionText != null) captionText.text = value_ < options.Count ? options[value_].text : string.Empty;
+            if (captionText != null) captionText.text = text;
         }
     }
 
@@ -330,54 +338,13 @@ namespace TMPro
 
     }
 
-    public class TMP_Dropdown : Selectable
+    public class TMP_Dropdown : DropdownBase
     {
-        public class OptionData
-        {
-            public string text;
-
-            public OptionData(string text) => this.text = text;
-        }
-
-        public class DropdownEvent : UnityEvent<int> { }
-
-        private int value_;
-
-        public List<OptionData> options { get; set; } = new List<OptionData>();
-        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
-
-        /// <summary>고른 항목의 글을 보이는 글.</summary>
         public TMP_Text captionText { get; set; }
 
-        public int value
+        protected override void ShowCaption(string text)
         {
-            get => value_;
-            set
-            {
-                int v = Mathf.Clamp(value, 0, System.Math.Max(0, options.Count - 1));
-                if (v == value_) return;
-                value_ = v;
-                RefreshShownValue();
-                onValueChanged.Invoke(v);
-            }
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            value_ = 0;
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<string> texts)
-        {
-            options.AddRange(texts.Select(t => new OptionData(t)));
-            RefreshShownValue();
-        }
-
-        public void RefreshShownValue()
-        {
-            if (captionText != null) captionText.text = value_ < options.Count ? options[value_].text : string.Empty;
+            if (captionText != null) captionText.text = text;
         }
     }
 }

@@ -15,18 +15,11 @@ public class EditorTests
     public static MusicSheet.SheetData Chart(Game game, string folder, string name) =>
         JsonUtility.FromJson<MusicSheet.SheetData>(CryptManager.Decrypt(File.ReadAllText(Path.Combine(game.Music, folder, name + ".txt"))));
 
-    /// <summary>.ogg 만 있는 새 곡 폴더(목록의 맨 앞에 오는 이름).</summary>
-    private static void NewSong(Game game, string name)
-    {
-        Directory.CreateDirectory(Path.Combine(game.Music, name));
-        File.Copy(Path.Combine(game.Music, "Ine 1", "Ine 1.ogg"), Path.Combine(game.Music, name, name + ".ogg"));
-    }
-
     [Fact]
     public void PickerListsSongFoldersAndANewSongGetsItsInfo()
     {
         using var game = Songs.Shared.NewGame();
-        NewSong(game, "Aaa");
+        game.AddSong("Aaa", null);
         Directory.CreateDirectory(Path.Combine(game.Music, "NoAudio"));
         string output = game.Run("wait 1\nscreen\ntype inputField Aaa\nclick ConfirmButton\nwait 1\nscreen\nReturn\nwait 0.5\nscreen\n"
             + "type titleText Aaa Song\ntype artistText Me\ntype bpmText \nReturn\nwait 0.5\nscreen\n"
@@ -78,7 +71,7 @@ public class EditorTests
     public void SavedChartIsPlayedFromTheSongSelect()
     {
         using var game = Songs.Shared.NewGame();
-        NewSong(game, "Aaa");
+        game.AddSong("Aaa", null);
         string edit = game.Run("wait 1\ntype inputField Aaa\nclick ConfirmButton\nwait 1\n"
             + "type titleText Aaa Song\ntype artistText Me\ntype bpmText 120\ntype timeText 8\nReturn\nwait 1\n"
             + Ctrl("S") + "screen\nReturn\nwait 0.5\ntype makerField Tester\n" + Ctrl("S") + "screen\nReturn\nwait 0.5\n"

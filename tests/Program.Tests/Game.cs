@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
@@ -55,6 +56,33 @@ public sealed class Game : IDisposable
 
     /// <summary>PlayerPrefs 파일의 값들.</summary>
     public JObject Prefs => JObject.Parse(File.ReadAllText(Path.Combine(Folder, "PlayerPrefs.json")));
+
+    /// <summary>PlayerPrefs 파일에 값을 넣는다: 정수는 그대로, 저장(게임의 클래스)은 JsonUtility 와 CryptManager 로.</summary>
+    public Game Set(string key, object value)
+    {
+        string path = Path.Combine(Folder, "PlayerPrefs.json");
+        var prefs = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
+        prefs[key] = value is int number ? number : CryptManager.Encrypt(UnityEngine.JsonUtility.ToJson(value));
+        File.WriteAllText(path, prefs.ToString());
+        return this;
+    }
+
+    /// <summary>그 튜토리얼들과 싱크 조절 룸의 첫 입장, 곡 선택의 튜토리얼을 본 것으로 한다.</summary>
+    public Game Seen(params string[] tutorials)
+    {
+        foreach (var tutorial in tutorials.Append("TimmingEntry").Append("Normal")) Set("Tutorial_" + tutorial, 1);
+        return this;
+    }
+
+    /// <summary>Music 에 곡 폴더를 더한다: 소리는 Ine 1 의 것, 정보와 채보는 JsonUtility 와 CryptManager 로.</summary>
+    public void AddSong(string folder, MusicInfo info, params MusicSheet.SheetData[] sheets)
+    {
+        string path = Path.Combine(Music, folder);
+        Directory.CreateDirectory(path);
+        File.Copy(Path.Combine(Music, "Ine 1", "Ine 1.ogg"), Path.Combine(path, folder + ".ogg"));
+        if (info != null) File.WriteAllText(Path.Combine(path, folder + ".info"), CryptManager.Encrypt(UnityEngine.JsonUtility.ToJson(info)));
+        foreach (var sheet in sheets) File.WriteAllText(Path.Combine(path, sheet.fileName + ".txt"), CryptManager.Encrypt(UnityEngine.JsonUtility.ToJson(sheet)));
+    }
 
     /// <summary>CryptManager 로 저장된 PlayerPrefs 의 저장 파일(USER_RECORD 등)을 읽는다.</summary>
     public T Save<T>(string key) => UnityEngine.JsonUtility.FromJson<T>(CryptManager.Decrypt((string)Prefs[key]));

@@ -14,7 +14,7 @@ public class MenusTests
     [Fact]
     public void OptionsSetVolumeDisplayGameAndKeysForTheNextGame()
     {
-        using var game = Seen(Songs.Shared.NewGame());
+        using var game = Songs.Shared.NewGame().Seen();
         // 음량: 마스터 3 -> 1, 배경음 8 -> 9 / 화면: 윈도우, 165 hz / 게임: 영상 끄기, 기어 중앙
         // 키: 1번 줄 A, 2번 줄 J(3번 줄과 바뀜), 4번 줄은 ESC 로 취소 / 시스템: 데이터 삭제를 묻고 아니오
         string output = game.Run(ToMain + "Escape\nwait 1\nscreen\nRightArrow\nReturn\nwait 0.5\nLeftArrow\nLeftArrow\nDownArrow\nRightArrow\nwait 0.3\nscreen\nEscape\nwait 0.3\n"
@@ -56,7 +56,7 @@ public class MenusTests
         var closet = new Closet();
         closet.BuyItem(SKIN_MEMBER.INE, false);
         closet.BuyItem(SE_HIT.CLAP, false);
-        using var game = Seen(Songs.Shared.NewGame(), ("USER_CLOSET", closet));
+        using var game = Songs.Shared.NewGame().Seen().Set("USER_CLOSET", closet);
         // 패턴 미러, 원형 노트, 타격음: 챱(잠김) 거절 뒤 박수, 스킨: 아이네, 징버거(잠김) 거절
         string output = game.Run(ToMain + "LeftControl\nwait 1\nscreen\nDownArrow\nRightArrow\nDownArrow\nDownArrow\nRightArrow\nDownArrow\nRightArrow\nReturn\nwait 0.3\nscreen\n"
             + "RightArrow\nReturn\nwait 0.3\nDownArrow\nRightArrow\nReturn\nRightArrow\nReturn\nwait 0.5\nscreen\nLeftControl\nwait 1\nReturn\nuntil musicNameText\nwait 1\nscreen");
@@ -78,7 +78,7 @@ public class MenusTests
     [Fact]
     public void EquipCardsUpToThreeForTheAppliedModes()
     {
-        using var game = Seen(Songs.Shared.NewGame());
+        using var game = Songs.Shared.NewGame().Seen();
         // 객관안J, 페리도트그린J, 치즐도구J 를 장착하고 넷째(깨부J)는 거절, Messi 에 적용
         string output = game.Run(ToMain + "Space\nwait 1\nRightArrow\nRightArrow\nRightArrow\nReturn\nRightArrow\nReturn\nRightArrow\nReturn\nRightArrow\nReturn\nwait 0.3\nscreen\n"
             + "LeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nDownArrow\nReturn\nwait 0.3\nSpace\nwait 1\nDownArrow\nUpArrow\nwait 1\nscreen\nReturn\nuntil musicNameText\nwait 1.5\nscreen");
@@ -100,7 +100,7 @@ public class MenusTests
         // 12-16 레벨의 곡 여덟 가운데 일곱은 최근에 했다.
         var record = new UserRecord();
         record.playedRandomList.AddRange(new[] { "Ine 1", "Jingburger 1", "Lilpa 1", "Uma legend", "Jururu 1", "Viichan 1", "Only You" });
-        using var game = Seen(Songs.Shared.NewGame(), ("USER_RECORD", record));
+        using var game = Songs.Shared.NewGame().Seen().Set("USER_RECORD", record);
         AddRandom(game);
         string min = string.Concat(Enumerable.Repeat("RightArrow\n", 12));
         string output = game.Run(ToMain + "UpArrow\nUpArrow\nUpArrow\nUpArrow\nwait 1\nLeftShift\nwait 0.5\n" + min + "wait 0.3\nscreen\nDownArrow\nLeftArrow\nRightArrow\nwait 0.3\nscreen\n"
@@ -122,7 +122,7 @@ public class MenusTests
         archive.Init();
         archive.OnCheck(ARCHIVEMENT.FailMother, false);
         archive.OnCheck(ARCHIVEMENT.HelpMe, false);
-        using var game = Seen(Songs.Shared.NewGame(), ("USER_ARCHIVEMENT", archive));
+        using var game = Songs.Shared.NewGame().Seen().Set("USER_ARCHIVEMENT", archive);
         string output = game.Run(ToMain + "F9\nwait 1\nscreen\nEscape\nwait 1");
         Assert.Contains("Archivement/ArchiveManager/rewardText: 100", output);
         Assert.Matches("titleText: 실패는 성공의 어머니 <size=80%>Lv.2</size>\n.*descriptionText: 클리어 실패 10회\n.*progressText: 1 / 10\n.*progressFill: \\[progress\\] 10%\n.*rewardText: 100", output);
@@ -138,7 +138,7 @@ public class MenusTests
         var archive = new Archivement();
         archive.Init();
         foreach (var id in new[] { ARCHIVEMENT.WhyClear, ARCHIVEMENT.ThankYou, ARCHIVEMENT.Noooo, ARCHIVEMENT.HelpMe }) archive.OnCheck(id, false);
-        using var game = Seen(Songs.Shared.NewGame(), ("USER_ARCHIVEMENT", archive));
+        using var game = Songs.Shared.NewGame().Seen().Set("USER_ARCHIVEMENT", archive);
         // 튜토리얼 두 장, 아이네 스킨(500) 구매, 다시 사려면 거절, 챱(200)은 스톤이 모자람, 그리고 옷장에서 장착
         string output = game.Run(ToMain + "F10\nwait 2\nscreen\nReturn\nwait 0.5\nReturn\nwait 0.5\nDownArrow\nReturn\nwait 0.5\nscreen\nReturn\nwait 0.5\nscreen\n"
             + "Return\nwait 0.5\nscreen\nReturn\nwait 0.5\nRightArrow\nDownArrow\nReturn\nwait 0.5\nscreen\nReturn\nwait 0.5\nEscape\nwait 1\n"
@@ -162,7 +162,7 @@ public class MenusTests
     [Fact]
     public void CreditsTalkToEveryMemberAndTheEasterEgg()
     {
-        using var game = Seen(Songs.Shared.NewGame());
+        using var game = Songs.Shared.NewGame().Seen();
         string talks = string.Concat(Enumerable.Repeat("DownArrow\nwait 5\nscreen\n", 21));
         // 팀원 카드에서 Return 세 번은 그림을 바꾼다. 창을 다시 열면 헨타이의 횟수는 처음부터이고, 한 번에 두 장을 바꾸면 헨타이다.
         string output = game.Run(ToTitleMenu + "DownArrow\nDownArrow\nReturn\nwait 5\nscreen\nReturn\nReturn\nReturn\nwait 0.5\nscreen\n" + talks
@@ -180,24 +180,10 @@ public class MenusTests
         Assert.Equal(1, (int)archive["save"].First(a => (int)a["id"] == (int)ARCHIVEMENT.Hentai)["currentLevel"]);
     }
 
-    /// <summary>싱크 조절 룸과 곡 선택의 튜토리얼을 이미 본 저장과, 게임의 클래스로 쓴 저장들.</summary>
-    private static Game Seen(Game game, params (string key, object save)[] saves)
-    {
-        var prefs = new JObject { ["Tutorial_TimmingEntry"] = 1, ["Tutorial_Normal"] = 1 };
-        foreach (var (key, save) in saves) prefs[key] = CryptManager.Encrypt(JsonUtility.ToJson(save));
-        File.WriteAllText(Path.Combine(game.Folder, "PlayerPrefs.json"), prefs.ToString());
-        return game;
-    }
-
     /// <summary>목록 맨 앞의 랜덤 곡(카테고리 None): 고르면 레벨 범위 안의 다른 곡을 한다.</summary>
     private static void AddRandom(Game game)
     {
-        string folder = Path.Combine(game.Music, "Random");
-        Directory.CreateDirectory(folder);
-        File.Copy(Path.Combine(game.Music, "Ine 1", "Ine 1.ogg"), Path.Combine(folder, "Random.ogg"));
         var info = new MusicInfo { title = "Random", artist = "???", bpm = 120, musicCategory = MUSIC_CATEGORY.None, time = 8 };
-        File.WriteAllText(Path.Combine(folder, "Random.info"), CryptManager.Encrypt(JsonUtility.ToJson(info)));
-        var sheet = new MusicSheet.SheetData { fileName = "Random Messi", mode = MODE.Messi, level = 1, notes = new NoteData[0] };
-        File.WriteAllText(Path.Combine(folder, sheet.fileName + ".txt"), CryptManager.Encrypt(JsonUtility.ToJson(sheet)));
+        game.AddSong("Random", info, new MusicSheet.SheetData { fileName = "Random Messi", mode = MODE.Messi, level = 1, notes = new NoteData[0] });
     }
 }

@@ -41,7 +41,7 @@ public class NormalModeTests
     [Fact]
     public void SongSelectMovesAndRemembersTheLastSong()
     {
-        using var game = Seen(Songs.Shared.NewGame());
+        using var game = Songs.Shared.NewGame().Seen();
         string output = game.Run(ToMain + "screen\nDownArrow\nRightBracket\nRightBracket\nRightArrow\nAlpha2\nwait 1\nscreen\nReturn\nuntil scene: Game");
         Assert.Contains("barRect/Bar0/titleText: Ine Song 1", output);
         Assert.Contains("MusicInfo/titleText: Jingburger Song 2", output);
@@ -65,7 +65,7 @@ public class NormalModeTests
     [Fact]
     public void ReturnLoadsTheChartOfTheMode()
     {
-        using var game = Seen(Songs.Shared.NewGame());
+        using var game = Songs.Shared.NewGame().Seen();
         string output = game.Run(ToMain + "RightArrow\nwait 0.5\nReturn\nwait 0.6\nscreen\nuntil musicNameText\nwait 3\nscreen");
         Assert.Contains("MainLoading/LoadingPanel/titleText: Jingburger Song 2", output);
         Assert.Contains("MainLoading/LoadingPanel/Mode1: Angel", output);
@@ -78,7 +78,7 @@ public class NormalModeTests
     [Fact]
     public void KeysOnTheNotesTimesArePerfectAndUnpressedNotesMiss()
     {
-        using var game = Seen(Songs.Shared.NewGame());
+        using var game = Songs.Shared.NewGame().Seen();
         // Ine Song 1 Messi: 1000ms D, 1250ms K, 1500ms J, 1750ms 부터 F 롱노트(누르지 않음)
         string output = game.Run(ToFirst + ToFirstNote + "D\nwait 0.2333\nK\nwait 0.2333\nJ\nwait 0.1\nscreen\nwait 0.4\nscreen");
         int last = output.LastIndexOf("hpImage");
@@ -94,7 +94,7 @@ public class NormalModeTests
     [Fact]
     public void GameOverWhenHpRunsOutIsRecordedAsAFail()
     {
-        using var game = Seen(Songs.Shared.NewGame());
+        using var game = Songs.Shared.NewGame().Seen();
         AddSong(game, 24, MODE.Messi);
         string output = game.Run(ToFirst + "Return\nuntil GAME OVER\nwait 4\nscreen");
         Assert.Contains("Game/GameOver/menuWindow/Retry/Selected: ▶", output);
@@ -108,7 +108,7 @@ public class NormalModeTests
     [Fact]
     public void HpFallsByTheModesDamage()
     {
-        using var game = Seen(Songs.Shared.NewGame());
+        using var game = Songs.Shared.NewGame().Seen();
         AddSong(game, 4, MODE.Messi, MODE.Angel, MODE.Wakgood);
         string play = ToFirstNote + "wait 0.3\nscreen\nEscape\nwait 0.5\nDownArrow\nDownArrow\nReturn\nuntil 현재 배속 : X\nwait 1.5\nRightArrow\nwait 0.5\n";
         string output = game.Run(ToFirst + play + play + play);
@@ -119,7 +119,7 @@ public class NormalModeTests
     [Fact]
     public void EscapePausesWithContinueRetryAndSelect()
     {
-        using var game = Seen(Songs.Shared.NewGame());
+        using var game = Songs.Shared.NewGame().Seen();
         string output = game.Run(ToMain + "Return\nuntil musicNameText\nwait 3.5\nEscape\nwait 0.5\nscreen\nReturn\nwait 0.5\nscreen\nwait 1\nscreen\nwait 1\nscreen\n"
             + "until judgeText\nscreen\nEscape\nwait 0.5\nDownArrow\nReturn\nwait 2\nEscape\nwait 0.5\nDownArrow\nDownArrow\nReturn\nwait 2");
         Assert.Contains("Option/Menu/Continue/Selected: ▶", output);
@@ -136,7 +136,7 @@ public class NormalModeTests
     [Fact]
     public void AutoModePlaysItselfAndRecordsNoScore()
     {
-        using var game = Seen(Songs.Shared.NewGame(), "USER_CLOSET", new Closet { gameMode = GAMEMODE.AUTO });
+        using var game = Songs.Shared.NewGame().Seen().Set("USER_CLOSET", new Closet { gameMode = GAMEMODE.AUTO });
         string output = game.Run(ToMain + "screen\nReturn\nuntil musicNameText\nwait 5\nscreen\nuntil SCORE/panel/scoreText\nwait 1\nscreen");
         Assert.Contains("MusicInfo/autoModeFrame/Label: AUTO", output);
         Assert.Contains("autoModePanel/Label: AUTO PLAY", output);
@@ -150,7 +150,7 @@ public class NormalModeTests
     [Fact]
     public void EndOfChartShowsTheResultAndKeepsTheRecord()
     {
-        using var game = Seen(Songs.Shared.NewGame());
+        using var game = Songs.Shared.NewGame().Seen();
         AddSong(game, 4, MODE.Messi);
         string output = game.Run(ToFirst + ToFirstNote + "D\nwait 0.2333\nF\nwait 0.2333\nJ\nwait 0.2333\nK\n"
             + "until Result/SCORE/panel/scoreText\nwait 3\nscreen\nTab\nwait 0.5\nscreen\nReturn\nwait 0.5\nReturn\nuntil 현재 배속 : X\nwait 1\nscreen");
@@ -172,27 +172,14 @@ public class NormalModeTests
     }
 
     /// <summary>싱크 조절 룸과 곡 선택의 튜토리얼을 이미 본 저장(과 그 밖의 저장 값).</summary>
-    private static Game Seen(Game game, string key = null, object save = null)
-    {
-        var prefs = new JObject { ["Tutorial_TimmingEntry"] = 1, ["Tutorial_Normal"] = 1 };
-        if (key != null) prefs[key] = CryptManager.Encrypt(JsonUtility.ToJson(save));
-        File.WriteAllText(Path.Combine(game.Folder, "PlayerPrefs.json"), prefs.ToString());
-        return game;
-    }
-
     /// <summary>목록 맨 앞에 오는 시험 곡(Aaa): 1000ms 부터 250ms 마다 D F J K 를 차례로 치는 단노트.</summary>
     private static void AddSong(Game game, int count, params MODE[] modes)
     {
-        string folder = Path.Combine(game.Music, "Aaa");
-        Directory.CreateDirectory(folder);
-        File.Copy(Path.Combine(game.Music, "Ine 1", "Ine 1.ogg"), Path.Combine(folder, "Aaa.ogg"));
         var info = new MusicInfo { title = "Test Song", artist = "Tester", bpm = 120, url = "https://example.com/aaa", time = 8 };
-        File.WriteAllText(Path.Combine(folder, "Aaa.info"), CryptManager.Encrypt(JsonUtility.ToJson(info)));
-        foreach (var mode in modes)
+        game.AddSong("Aaa", info, modes.Select(mode => new MusicSheet.SheetData
         {
-            var notes = Enumerable.Range(0, count).Select(i => new NoteData { index = i % 4, headMilliSec = 1000 + 250 * i, tailMilliSec = 1000 + 250 * i });
-            var sheet = new MusicSheet.SheetData { fileName = "Aaa " + mode, maker = "Tester", mode = mode, level = 1, notes = notes.ToArray() };
-            File.WriteAllText(Path.Combine(folder, sheet.fileName + ".txt"), CryptManager.Encrypt(JsonUtility.ToJson(sheet)));
-        }
+            fileName = "Aaa " + mode, maker = "Tester", mode = mode, level = 1,
+            notes = Enumerable.Range(0, count).Select(i => new NoteData { index = i % 4, headMilliSec = 1000 + 250 * i, tailMilliSec = 1000 + 250 * i }).ToArray(),
+        }).ToArray());
     }
 }

@@ -25,7 +25,7 @@ public class StoryTests
     [InlineData(STORY_DIFFICULT.Hell, 1, 50)]
     public void NewStoryIsSavedAndContinueOpensItsLevel(STORY_DIFFICULT difficult, int life, int hp)
     {
-        using var game = Seen(Songs.Shared.NewGame());
+        using var game = Songs.Shared.NewGame().Seen();
         // 스토리가 없으면 이어하기는 잠겨 있다
         string first = game.Run(ToStoryMenu + "DownArrow\nReturn\nwait 1\nscreen\nUpArrow\n" + Difficulty(difficult) + "until textPointer/Label\nscreen");
         Assert.Contains("MenuPanel2/Continue/Selected: ▶", first);
@@ -52,7 +52,7 @@ public class StoryTests
     [Fact]
     public void StoryMainTalksShowsTheStageAndPlaysItsSong()
     {
-        using var game = Seen(Songs.Shared.NewGame());
+        using var game = Songs.Shared.NewGame().Seen();
         string output = game.Run(New(STORY_DIFFICULT.Easy, false) + "until textPointer/Label\nscreen\nReturn\nuntil textPointer/Label\nscreen\nReturn\n"
             + "until StageFlower\nwait 3\nscreen\nuntil textPointer/Label\nhold Escape 1.5\nuntil StoryTutorial/Page0\nscreen\nwait 1\nReturn\nwait 0.5\nReturn\nwait 0.5\nReturn\n"
             + "wait 1.5\nscreen\nhold Tab 0.5\nwait 0.2\nscreen\nwait 0.5\nAlpha2\nwait 0.2\nscreen\nReturn\nuntil musicNameText\nscreen");
@@ -195,19 +195,9 @@ public class StoryTests
     /// <summary>Title 에서 만든 쉬움 스토리가 있고, 튜토리얼은 모두 본 게임.</summary>
     private static Game NewStory()
     {
-        var game = Seen(Songs.Shared.NewGame());
+        var game = Songs.Shared.NewGame().Seen();
         game.Run(New(STORY_DIFFICULT.Easy, false) + "until textPointer/Label");
-        return Seen(game, "Tutorial_Story", "Tutorial_Boss");
-    }
-
-    /// <summary>싱크 조절 룸(과 그 밖의 튜토리얼)을 이미 본 PlayerPrefs.</summary>
-    private static Game Seen(Game game, params string[] tutorials)
-    {
-        string path = Path.Combine(game.Folder, "PlayerPrefs.json");
-        var prefs = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
-        foreach (var key in tutorials.Append("Tutorial_TimmingEntry")) prefs[key] = 1;
-        File.WriteAllText(path, prefs.ToString());
-        return game;
+        return game.Seen("Story", "Boss");
     }
 
     /// <summary>스토리 저장을 게임의 클래스로 읽어 고친 뒤 다시 저장한다.</summary>
@@ -215,9 +205,7 @@ public class StoryTests
     {
         var save = game.Save<StorySaveData>("USER_STORY");
         edit(save);
-        var prefs = game.Prefs;
-        prefs["USER_STORY"] = CryptManager.Encrypt(JsonUtility.ToJson(save));
-        File.WriteAllText(Path.Combine(game.Folder, "PlayerPrefs.json"), prefs.ToString());
+        game.Set("USER_STORY", save);
     }
 
     /// <summary>화면을 보고 다음 입력을 고르는 플레이어: 게임을 띄워 둔 채 입력 줄을 보낸다.</summary>
