@@ -58,7 +58,7 @@ public static partial class Scenes
         Add<Judgement>("Judgement", gear.transform).SetupJudgeLine(gearBack.GetJudgeLines());
         Add<ComboUI>("ComboUI", gear.transform);
         Set(Add<JudgeUI>("JudgeUI", gear.transform), "judgeColors", new JudgeUI.JudgeColor[5]);
-        Set(Add<DirectWav>("DirectWav", root.transform), "hitClips", SharedAssets.hitClips);
+        HitSound();
 
         // 생성기: 시간만큼 아래로 흐르고, 싱크 피벗 아래에 박자 칸과 노트, 누른 자리(startLine)가 있다.
         var generator = Add<EditGenerator>("Generator", gear.transform);
@@ -80,10 +80,7 @@ public static partial class Scenes
         perfect.enabled = false;
         Set(generator, "perfectArea", perfect.transform);
 
-        var option = Add<OptionHandler>("OptionHandler", root.transform);
-        Set(option, "optionType", Option.SCENE.Editor);
-        Get<UnityEvent>(option, "onOpenPause").AddListener(generator.OnOpenOption);
-        Get<UnityEvent<string>>(option, "onClosePause").AddListener(generator.OnCloseOption);
+        Handler(root.transform, Option.SCENE.Editor, generator.OnOpenOption, generator.OnCloseOption);
 
         // 정보 창: 이름, 박자, BPM, 콤보 수, 모드와 레벨과 제작자, 켜고 끄는 것들, 속도와 스냅.
         var info = Add<EditInfoUI>("Info", root.transform);

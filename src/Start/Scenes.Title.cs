@@ -60,7 +60,7 @@ public static partial class Scenes
     public static T MenuButton<T>(MenuWindow window, string label, UnityAction onSubmit) where T : UIButton
     {
         var button = Add<T>(label, window.transform);
-        Add<TMPro.TextMeshProUGUI>("Label", button.transform).text = label;
+        Label(button.transform, label);
         if (onSubmit != null) button.onSubmit.AddListener(onSubmit);
         if (button is TitleButtonUI title) Mark(title);
         return button;
@@ -69,8 +69,8 @@ public static partial class Scenes
     /// <summary>고른 버튼의 표시(▶).</summary>
     public static void Mark(TitleButtonUI button)
     {
-        var mark = Add<TMPro.TextMeshProUGUI>("Selected", button.transform, false);
-        mark.text = "▶";
+        var mark = Label(button.transform, "▶", "Selected");
+        mark.gameObject.SetActive(false);
         Get<UnityEvent>(button, "onSelected").AddListener(() => mark.gameObject.SetActive(true));
         Get<UnityEvent>(button, "onDeselected").AddListener(() => mark.gameObject.SetActive(false));
     }
@@ -123,9 +123,9 @@ public static partial class Scenes
         var tutorial = Add<StoryTutorial>(name, parent, false);
         Set(tutorial, "panels", pages.Select((text, i) =>
         {
-            var page = Add<TMPro.TextMeshProUGUI>("Page" + i, tutorial.transform, false);
-            page.text = text.Replace("\\n", "\n");
-            return page.gameObject;
+            var page = Label(tutorial.transform, text, "Page" + i).gameObject;
+            page.SetActive(false);
+            return page;
         }).ToArray());
         Set(tutorial, "seEffectPrefab", SharedAssets.seEffect);
         return tutorial;

@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>에디터의 에셋: 한 박자 칸 프리팹, 관찰 모드의 타격 표시, 일반 모드의 기어가 없을 때의 기본 기어.</summary>
+/// <summary>에디터의 에셋: 한 박자 칸 프리팹, 관찰 모드의 타격 표시.</summary>
 public static partial class SharedAssets
 {
     public static EditBeatBar editBeatBar;
@@ -11,23 +11,6 @@ public static partial class SharedAssets
 
     static partial void CreateEditor(ResourceBundle resource)
     {
-        if (Scenes.Get<GearBundle[]>(resource, "gearBundles").Length == 0)
-        {
-            Scenes.Set(resource, "gearBundles", new[]
-            {
-                new GearBundle
-                {
-                    judgeBarNormal = Sprite("judgebar"),
-                    judgeBarCircle = Sprite("judgebar_circle"),
-                    singleNote = NoteSprites("note"),
-                    longNote = NoteSprites("longnote"),
-                    singleNoteC = NoteSprites("note_circle"),
-                    longNoteC = NoteSprites("longnote_circle"),
-                    audio = new GearBundle.GearAudio(),
-                },
-            });
-        }
-
         hitPoint = Prefab<Image>("HitPoint");
         hitPoint.gameObject.AddComponent<EditHitLine>();
 
@@ -56,6 +39,4 @@ public static partial class SharedAssets
         count.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
         count.transform.localPosition = new Vector3(-300, 0);
     }
-
-    private static Sprite[] NoteSprites(string name) => Enumerable.Range(0, 4).Select(i => Sprite(name + i)).ToArray();
 }

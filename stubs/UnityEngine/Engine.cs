@@ -657,7 +657,7 @@ namespace UnityEngine
         }
 
         /// <summary>그 이름의 활성 오브젝트를 누른다: 포인터 핸들러와 Input 의 마우스 버튼.</summary>
-        public static void Click(string name, int button)
+        private static void Click(string name, int button)
         {
             var target = Point(name, out var position);
             if (target == null) return;
@@ -773,7 +773,7 @@ namespace UnityEngine
         }
 
         /// <summary>활성인 텍스트 컴포넌트의 글과 그림을 한 줄씩 `경로: 글` 로 적는다.</summary>
-        public static void PrintScreen(TextWriter writer)
+        private static void PrintScreen(TextWriter writer)
         {
             foreach (var go in AllGameObjects())
             {
@@ -800,7 +800,7 @@ namespace UnityEngine
             return percent <= 0 ? null : (sprite == null ? string.Empty : sprite + " ") + percent + "%";
         }
 
-        public static string PathOf(GameObject go) => go.transform.parent is null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
+        private static string PathOf(GameObject go) => go.transform.parent is null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
 
         /// <summary>모든 상태를 비운다(같은 프로세스에서 게임을 다시 시작할 때).</summary>
         public static void Reset()
@@ -916,14 +916,6 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
 
-        public float progress => isDone ? 1f : 0f;
-
-        public event Action<AsyncOperation> completed;
-
-        internal void Complete()
-        {
-            isDone = true;
-            completed?.Invoke(this);
-        }
+        internal void Complete() => isDone = true;
     }
 }

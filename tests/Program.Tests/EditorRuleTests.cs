@@ -7,7 +7,6 @@ using Xunit;
 [Collection("engine")]
 public class EditorRuleTests
 {
-    private const string OpenIne1 = "wait 1\ntype inputField Ine 1\nReturn\nwait 1\n";
 
     /// <summary>그 곡들을 가진 새 데이터 폴더(같은 프로세스의 정적 상태도 새로).</summary>
     private static string NewData(params string[] songs)
@@ -41,7 +40,7 @@ public class EditorRuleTests
     public void PointerPicksTheLaneAndTheLinePicksTheHeight()
     {
         NewData("Ine 1");
-        Play("Editor", OpenIne1);
+        Play("Editor", EditorTests.Open("Ine 1"));
         var bar = Object.FindObjectsOfType<EditBeatBar>().Single(b => b.index == 1);
         var line = Scenes.Get<EditBeatBarLine[]>(bar, "barLines")[1];
         var lanes = Scenes.Get<RectTransform[]>(bar, "verticalLines");
@@ -69,7 +68,7 @@ public class EditorRuleTests
     public void ClickIsASingleNoteUpwardDragALongOneDownwardDragNothing()
     {
         NewData("Ine 1");
-        Play("Editor", OpenIne1 + "click Lane0@Beat(Clone)/Line3\nwait 0.2\n"
+        Play("Editor", EditorTests.Open("Ine 1") + "click Lane0@Beat(Clone)/Line3\nwait 0.2\n"
             + "drag Lane3@Beat(Clone)/Line2 Lane3@Beat(Clone)#2/Line1\nwait 0.2\n"
             + "drag Lane1@Beat(Clone)#2/Line1 Lane1@Beat(Clone)/Line1\nwait 0.2");
 

@@ -8,7 +8,7 @@ using Xunit;
 public class EditorTests
 {
     // 처음 뜨는 곡 고르기 창에서 그 곡을 연다.
-    private static string Open(string song) => "wait 1\ntype inputField " + song + "\nReturn\nwait 1\n";
+    internal static string Open(string song) => "wait 1\ntype inputField " + song + "\nReturn\nwait 1\n";
 
     private static string Ctrl(string key) => "hold LeftControl 0.1\n" + key + "\nwait 0.5\n";
 

@@ -11,6 +11,10 @@ using Newtonsoft.Json.Linq;
 /// </summary>
 public sealed class Game : IDisposable
 {
+    /// <summary>Title 이 뜨고 아무 키로 메뉴를 연 데까지, 그리고 Normal 로 곡 선택(Main)이 뜬 데까지의 입력.</summary>
+    public const string ToTitleMenu = "until versionText\nwait 2\nReturn\nwait 1\n";
+    public const string ToMain = ToTitleMenu + "Return\nuntil 현재 배속 : X\nwait 1.5\n";
+
     public readonly string Folder = Path.Combine(Path.GetTempPath(), "game-" + Path.GetRandomFileName());
 
     public string Data => Path.Combine(Folder, "Data");

@@ -8,16 +8,13 @@ using Xunit;
 /// <summary>메뉴들: 옵션, 옷장, 장비 카드, 랜덤 레벨, 업적, 상점, 크레딧.</summary>
 public class MenusTests
 {
-    private const string ToTitleMenu = "until versionText\nwait 2\nReturn\nwait 1\n";
-    private const string ToMain = ToTitleMenu + "Return\nuntil 현재 배속 : X\nwait 1.5\n";
-
     [Fact]
     public void OptionsSetVolumeDisplayGameAndKeysForTheNextGame()
     {
         using var game = Songs.Shared.NewGame().Seen();
         // 음량: 마스터 3 -> 1, 배경음 8 -> 9 / 화면: 윈도우, 165 hz / 게임: 영상 끄기, 기어 중앙
         // 키: 1번 줄 A, 2번 줄 J(3번 줄과 바뀜), 4번 줄은 ESC 로 취소 / 시스템: 데이터 삭제를 묻고 아니오
-        string output = game.Run(ToMain + "Escape\nwait 1\nscreen\nRightArrow\nReturn\nwait 0.5\nLeftArrow\nLeftArrow\nDownArrow\nRightArrow\nwait 0.3\nscreen\nEscape\nwait 0.3\n"
+        string output = game.Run(Game.ToMain + "Escape\nwait 1\nscreen\nRightArrow\nReturn\nwait 0.5\nLeftArrow\nLeftArrow\nDownArrow\nRightArrow\nwait 0.3\nscreen\nEscape\nwait 0.3\n"
             + "DownArrow\nReturn\nwait 0.5\nRightArrow\nDownArrow\nDownArrow\nRightArrow\nwait 0.3\nscreen\nEscape\nwait 0.3\n"
             + "DownArrow\nReturn\nwait 0.5\nLeftArrow\nDownArrow\nRightArrow\nwait 0.3\nscreen\nEscape\nwait 0.3\n"
             + "DownArrow\nReturn\nwait 0.5\nReturn\nwait 0.3\nA\nwait 0.5\nRightArrow\nReturn\nwait 0.3\nJ\nwait 0.5\nRightArrow\nRightArrow\nReturn\nwait 0.3\nEscape\nwait 0.5\nscreen\nEscape\nwait 0.3\n"
@@ -44,7 +41,7 @@ public class MenusTests
         Assert.Equal(new[] { KeyCode.A, KeyCode.J, KeyCode.F }, new[] { "KEY_4_0", "KEY_4_1", "KEY_4_2" }.Select(k => (KeyCode)(int)prefs[k]));
 
         // 타이틀: ESC 로 옵션, Timming 은 싱크 조절 룸을 묻는다.
-        string title = game.Run(ToTitleMenu + "Escape\nwait 1\nscreen\nDownArrow\nReturn\nwait 1\nscreen\nReturn\nuntil scene: Timming");
+        string title = game.Run(Game.ToTitleMenu + "Escape\nwait 1\nscreen\nDownArrow\nReturn\nwait 1\nscreen\nReturn\nuntil scene: Timming");
         Assert.Contains("Option/Menu/Timming/Label: Timming", title);
         Assert.Contains("Popup/messageText: 싱크 조절 룸으로 입장할까요?", title);
         Assert.Contains("scene: Timming", title);
@@ -58,7 +55,7 @@ public class MenusTests
         closet.BuyItem(SE_HIT.CLAP, false);
         using var game = Songs.Shared.NewGame().Seen().Set("USER_CLOSET", closet);
         // 패턴 미러, 원형 노트, 타격음: 챱(잠김) 거절 뒤 박수, 스킨: 아이네, 징버거(잠김) 거절
-        string output = game.Run(ToMain + "LeftControl\nwait 1\nscreen\nDownArrow\nRightArrow\nDownArrow\nDownArrow\nRightArrow\nDownArrow\nRightArrow\nReturn\nwait 0.3\nscreen\n"
+        string output = game.Run(Game.ToMain + "LeftControl\nwait 1\nscreen\nDownArrow\nRightArrow\nDownArrow\nDownArrow\nRightArrow\nDownArrow\nRightArrow\nReturn\nwait 0.3\nscreen\n"
             + "RightArrow\nReturn\nwait 0.3\nDownArrow\nRightArrow\nReturn\nRightArrow\nReturn\nwait 0.5\nscreen\nLeftControl\nwait 1\nReturn\nuntil musicNameText\nwait 1\nscreen");
         Assert.Contains("Main/Closet/Mode/optionText: 일반", output);
         Assert.Contains("Main/Closet/Pattern/optionText: 미러", output);
@@ -80,7 +77,7 @@ public class MenusTests
     {
         using var game = Songs.Shared.NewGame().Seen();
         // 객관안J, 페리도트그린J, 치즐도구J 를 장착하고 넷째(깨부J)는 거절, Messi 에 적용
-        string output = game.Run(ToMain + "Space\nwait 1\nRightArrow\nRightArrow\nRightArrow\nReturn\nRightArrow\nReturn\nRightArrow\nReturn\nRightArrow\nReturn\nwait 0.3\nscreen\n"
+        string output = game.Run(Game.ToMain + "Space\nwait 1\nRightArrow\nRightArrow\nRightArrow\nReturn\nRightArrow\nReturn\nRightArrow\nReturn\nRightArrow\nReturn\nwait 0.3\nscreen\n"
             + "LeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nDownArrow\nReturn\nwait 0.3\nSpace\nwait 1\nDownArrow\nUpArrow\nwait 1\nscreen\nReturn\nuntil musicNameText\nwait 1.5\nscreen");
         Assert.Contains("Persistent/SystemPopup/messageText: 최대 3장까지만 선택할 수 있습니다.", output);
         Assert.Contains("Main/Equip/Slot2/nameText: 치즐도구J", output);
@@ -103,7 +100,7 @@ public class MenusTests
         using var game = Songs.Shared.NewGame().Seen().Set("USER_RECORD", record);
         AddRandom(game);
         string min = string.Concat(Enumerable.Repeat("RightArrow\n", 12));
-        string output = game.Run(ToMain + "UpArrow\nUpArrow\nUpArrow\nUpArrow\nwait 1\nLeftShift\nwait 0.5\n" + min + "wait 0.3\nscreen\nDownArrow\nLeftArrow\nRightArrow\nwait 0.3\nscreen\n"
+        string output = game.Run(Game.ToMain + "UpArrow\nUpArrow\nUpArrow\nUpArrow\nwait 1\nLeftShift\nwait 0.5\n" + min + "wait 0.3\nscreen\nDownArrow\nLeftArrow\nRightArrow\nwait 0.3\nscreen\n"
             + "Return\nwait 0.5\nReturn\nuntil musicNameText\nwait 0.5\nscreen");
         Assert.Contains("Main/MusicInfo/titleText: Random", output);
         Assert.Contains("SystemPopup/messageText: 레벨 구간은 3이하로 줄어들 수 없습니다.", output);
@@ -123,7 +120,7 @@ public class MenusTests
         archive.OnCheck(ARCHIVEMENT.FailMother, false);
         archive.OnCheck(ARCHIVEMENT.HelpMe, false);
         using var game = Songs.Shared.NewGame().Seen().Set("USER_ARCHIVEMENT", archive);
-        string output = game.Run(ToMain + "F9\nwait 1\nscreen\nEscape\nwait 1");
+        string output = game.Run(Game.ToMain + "F9\nwait 1\nscreen\nEscape\nwait 1");
         Assert.Contains("Archivement/ArchiveManager/rewardText: 100", output);
         Assert.Matches("titleText: 실패는 성공의 어머니 <size=80%>Lv.2</size>\n.*descriptionText: 클리어 실패 10회\n.*progressText: 1 / 10\n.*progressFill: \\[progress\\] 10%\n.*rewardText: 100", output);
         Assert.Matches("titleText: 살려주세요! <size=80%>MAX</size>\n.*descriptionText: 갈려나간 사람들 모두 확인하기\n.*completeImage/Label: 완료", output);
@@ -140,7 +137,7 @@ public class MenusTests
         foreach (var id in new[] { ARCHIVEMENT.WhyClear, ARCHIVEMENT.ThankYou, ARCHIVEMENT.Noooo, ARCHIVEMENT.HelpMe }) archive.OnCheck(id, false);
         using var game = Songs.Shared.NewGame().Seen().Set("USER_ARCHIVEMENT", archive);
         // 튜토리얼 두 장, 아이네 스킨(500) 구매, 다시 사려면 거절, 챱(200)은 스톤이 모자람, 그리고 옷장에서 장착
-        string output = game.Run(ToMain + "F10\nwait 2\nscreen\nReturn\nwait 0.5\nReturn\nwait 0.5\nDownArrow\nReturn\nwait 0.5\nscreen\nReturn\nwait 0.5\nscreen\n"
+        string output = game.Run(Game.ToMain + "F10\nwait 2\nscreen\nReturn\nwait 0.5\nReturn\nwait 0.5\nDownArrow\nReturn\nwait 0.5\nscreen\nReturn\nwait 0.5\nscreen\n"
             + "Return\nwait 0.5\nscreen\nReturn\nwait 0.5\nRightArrow\nDownArrow\nReturn\nwait 0.5\nscreen\nReturn\nwait 0.5\nEscape\nwait 1\n"
             + "LeftControl\nwait 1\nDownArrow\nDownArrow\nDownArrow\nDownArrow\nDownArrow\nRightArrow\nReturn\nwait 0.5\nscreen\nEscape\nwait 1");
         Assert.Contains("Shop/ShopTutorial/Page0: 상점입니다.", output);
@@ -165,7 +162,7 @@ public class MenusTests
         using var game = Songs.Shared.NewGame().Seen();
         string talks = string.Concat(Enumerable.Repeat("DownArrow\nwait 5\nscreen\n", 21));
         // 팀원 카드에서 Return 세 번은 그림을 바꾼다. 창을 다시 열면 헨타이의 횟수는 처음부터이고, 한 번에 두 장을 바꾸면 헨타이다.
-        string output = game.Run(ToTitleMenu + "DownArrow\nDownArrow\nReturn\nwait 5\nscreen\nReturn\nReturn\nReturn\nwait 0.5\nscreen\n" + talks
+        string output = game.Run(Game.ToTitleMenu + "DownArrow\nDownArrow\nReturn\nwait 5\nscreen\nReturn\nReturn\nReturn\nwait 0.5\nscreen\n" + talks
             + "Escape\nwait 0.5\nDownArrow\nDownArrow\nReturn\nwait 1\nscreen\nReturn\nReturn\nReturn\nwait 0.5\nDownArrow\nwait 1\nReturn\nReturn\nReturn\nwait 0.5\nEscape\nwait 2");
         Assert.Contains("Title/DevelopWindow/textAnim/text: 3개월이 어떻게 지나갔는지 모르겠습니다.", output);
         Assert.Contains("Title/DevelopWindow/textAnim/text: 모두들 열심히 제작했습니다. 재밌게 즐겨주세요.", output);

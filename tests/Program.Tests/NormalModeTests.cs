@@ -9,11 +9,8 @@ using Xunit;
 /// <summary>일반 모드: Title 의 Normal 부터 싱크 조절 룸, 곡 선택, 게임, 게임 오버, 일시정지, 오토, 결과.</summary>
 public class NormalModeTests
 {
-    // Title 에서 Normal 로 들어가 곡 선택의 입력이 풀릴 때까지(기본으로 고른 곡은 다섯째인 Jingburger Song 2)
-    private const string ToTitleMenu = "until versionText\nwait 2\nReturn\nwait 1\n";
-    private const string ToMain = ToTitleMenu + "Return\nuntil 현재 배속 : X\nwait 1.5\n";
-    // 맨 앞의 곡(Ine Song 1 또는 시험 곡)으로
-    private const string ToFirst = ToMain + "UpArrow\nUpArrow\nUpArrow\nUpArrow\nwait 1\n";
+    // 곡 선택(기본으로 고른 곡은 다섯째인 Jingburger Song 2)에서 맨 앞의 곡(Ine Song 1 또는 시험 곡)으로
+    private const string ToFirst = Game.ToMain + "UpArrow\nUpArrow\nUpArrow\nUpArrow\nwait 1\n";
     // 곡이 시작되는 화면을 보고 첫 노트(1000ms)까지 기다림
     private const string ToFirstNote = "Return\nuntil musicNameText\nwait 4.1\n";
 
@@ -21,7 +18,7 @@ public class NormalModeTests
     public void TimingRoomComesFirstThenMain()
     {
         using var game = Songs.Shared.NewGame();
-        string first = game.Run(ToTitleMenu + "Return\nuntil MusicSync/Tutorial/Page0\nwait 1\nReturn\nwait 0.5\nReturn\nwait 0.5\nReturn\n"
+        string first = game.Run(Game.ToTitleMenu + "Return\nuntil MusicSync/Tutorial/Page0\nwait 1\nReturn\nwait 0.5\nReturn\nwait 0.5\nReturn\n"
             + "wait 1.35\nD\nRightBracket\nRightBracket\nRightBracket\nLeftBracket\nwait 0.2\nscreen\nReturn\nwait 0.3\nReturn\n"
             + "until NoteSync/Tutorial/Page0\nwait 1\nReturn\nwait 0.5\nReturn\nwait 0.5\nEquals\nMinus\nMinus\nwait 0.2\nscreen\nReturn\nwait 0.3\nReturn\n"
             + "until Demo/Tutorial/Page0\nwait 1\nReturn\nwait 0.5\nReturn\nwait 0.5\nReturn\nwait 0.3\nReturn\nuntil 현재 배속 : X");
@@ -33,7 +30,7 @@ public class NormalModeTests
         Assert.Equal(2, (int)game.Prefs["SYNC_OFFSET_VALUE"]);
         Assert.Equal(-1, (int)game.Prefs["NOTE_OFFSET_VALUE"]);
 
-        string later = game.Run(ToTitleMenu + "Return\nwait 3");
+        string later = game.Run(Game.ToTitleMenu + "Return\nwait 3");
         Assert.DoesNotContain("scene: Timming", later);
         Assert.Contains("scene: Main", later);
     }
@@ -42,7 +39,7 @@ public class NormalModeTests
     public void SongSelectMovesAndRemembersTheLastSong()
     {
         using var game = Songs.Shared.NewGame().Seen();
-        string output = game.Run(ToMain + "screen\nDownArrow\nRightBracket\nRightBracket\nRightArrow\nAlpha2\nwait 1\nscreen\nReturn\nuntil scene: Game");
+        string output = game.Run(Game.ToMain + "screen\nDownArrow\nRightBracket\nRightBracket\nRightArrow\nAlpha2\nwait 1\nscreen\nReturn\nuntil scene: Game");
         Assert.Contains("barRect/Bar0/titleText: Ine Song 1", output);
         Assert.Contains("MusicInfo/titleText: Jingburger Song 2", output);
         Assert.Contains("Categorys/Waktaverse/lockImage: [lock]", output);
@@ -56,7 +53,7 @@ public class NormalModeTests
         Assert.Equal(4, Regex.Matches(after, "normalLevel/Level\\d+/Checkmark").Count);
         Assert.Equal(3.1, (double)game.Prefs["USER_SPEED"], 3);
 
-        string next = game.Run(ToMain + "screen");
+        string next = game.Run(Game.ToMain + "screen");
         Assert.Contains("Categorys/Wakgood/toggle/Checkmark: [on]", next);
         Assert.Contains("MusicInfo/titleText: Only You", next);
         Assert.Contains("MusicInfo/Angel/onSpriteRenderer: [mode1_on]", next);
@@ -66,7 +63,7 @@ public class NormalModeTests
     public void ReturnLoadsTheChartOfTheMode()
     {
         using var game = Songs.Shared.NewGame().Seen();
-        string output = game.Run(ToMain + "RightArrow\nwait 0.5\nReturn\nwait 0.6\nscreen\nuntil musicNameText\nwait 3\nscreen");
+        string output = game.Run(Game.ToMain + "RightArrow\nwait 0.5\nReturn\nwait 0.6\nscreen\nuntil musicNameText\nwait 3\nscreen");
         Assert.Contains("MainLoading/LoadingPanel/titleText: Jingburger Song 2", output);
         Assert.Contains("MainLoading/LoadingPanel/Mode1: Angel", output);
         Assert.Contains("scene: Game", output);
@@ -120,7 +117,7 @@ public class NormalModeTests
     public void EscapePausesWithContinueRetryAndSelect()
     {
         using var game = Songs.Shared.NewGame().Seen();
-        string output = game.Run(ToMain + "Return\nuntil musicNameText\nwait 3.5\nEscape\nwait 0.5\nscreen\nReturn\nwait 0.5\nscreen\nwait 1\nscreen\nwait 1\nscreen\n"
+        string output = game.Run(Game.ToMain + "Return\nuntil musicNameText\nwait 3.5\nEscape\nwait 0.5\nscreen\nReturn\nwait 0.5\nscreen\nwait 1\nscreen\nwait 1\nscreen\n"
             + "until judgeText\nscreen\nEscape\nwait 0.5\nDownArrow\nReturn\nwait 2\nEscape\nwait 0.5\nDownArrow\nDownArrow\nReturn\nwait 2");
         Assert.Contains("Option/Menu/Continue/Selected: ▶", output);
         Assert.Contains("Option/Menu/Retry/Label: Retry", output);
@@ -137,7 +134,7 @@ public class NormalModeTests
     public void AutoModePlaysItselfAndRecordsNoScore()
     {
         using var game = Songs.Shared.NewGame().Seen().Set("USER_CLOSET", new Closet { gameMode = GAMEMODE.AUTO });
-        string output = game.Run(ToMain + "screen\nReturn\nuntil musicNameText\nwait 5\nscreen\nuntil SCORE/panel/scoreText\nwait 1\nscreen");
+        string output = game.Run(Game.ToMain + "screen\nReturn\nuntil musicNameText\nwait 5\nscreen\nuntil SCORE/panel/scoreText\nwait 1\nscreen");
         Assert.Contains("MusicInfo/autoModeFrame/Label: AUTO", output);
         Assert.Contains("autoModePanel/Label: AUTO PLAY", output);
         Assert.Contains("JudgeUI/judgeText: 레게노", output);

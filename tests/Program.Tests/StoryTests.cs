@@ -13,7 +13,7 @@ using Xunit;
 public class StoryTests
 {
     // Title 의 Story 에서 새 스토리와 이어하기 창으로(스토리가 있으면 이어하기가 골라져 있음)
-    private const string ToStoryMenu = "until versionText\nwait 2\nReturn\nwait 1\nUpArrow\nReturn\nwait 0.5\n";
+    private const string ToStoryMenu = Game.ToTitleMenu + "UpArrow\nReturn\nwait 0.5\n";
     private const string Continue = ToStoryMenu + "Return\n";
     // 조작판이 보이고 입력이 풀리면 곡을 시작
     private const string Start = "until Tab : 카드 보기\nwait 2\nReturn\nuntil musicNameText\n";
