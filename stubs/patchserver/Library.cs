@@ -95,11 +95,11 @@ namespace PatchServer
             return files;
         }
 
-        // 반 박자 간격의 단노트 몇 개(레벨이 높을수록 많음), 마지막 하나는 롱노트.
+        // 반 박자 간격의 단노트 4 + 레벨 개(높은 레벨은 다 놓치면 HP 가 다한다), 마지막 하나는 롱노트.
         private static MusicSheet.SheetData MakeSheet(Song song, MODE mode, int level, int seed)
         {
             double step = 30000d / song.info.bpm;
-            int count = 4 + level / 2;
+            int count = 4 + level;
             var notes = new NoteData[count];
             for (int i = 0; i < count; i++)
             {

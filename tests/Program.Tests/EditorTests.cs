@@ -93,7 +93,7 @@ public class EditorTests
         // 다음 실행: 곡 선택의 맨 앞에 와서 그 채보로 게임이 돈다(1000ms, 0번 줄의 첫 노트가 내려온다).
         File.WriteAllText(Path.Combine(game.Folder, "PlayerPrefs.json"), "{\"Tutorial_TimmingEntry\":1,\"Tutorial_Normal\":1}");
         string play = game.Run("until versionText\nwait 2\nReturn\nwait 1\nReturn\nuntil 현재 배속 : X\nwait 1.5\n"
-            + "UpArrow\nUpArrow\nUpArrow\nUpArrow\nwait 1\nscreen\nReturn\nuntil musicNameText\nwait 3.5\nscreen");
+            + "UpArrow\nUpArrow\nUpArrow\nwait 1\nscreen\nReturn\nuntil musicNameText\nwait 3.5\nscreen");
         Assert.Contains("MusicInfo/titleText: Aaa Song", play);
         Assert.Contains("GearEffecter/musicNameText: Aaa Song (Messi)", play);
         Assert.Contains("noteParent/Note_32_0/noteImage", play);
@@ -110,8 +110,8 @@ public class EditorTests
         Assert.Contains("fileNameText: Ine 1 Minsu", output);
         Assert.Contains("Info/fileNameTxt: Note Editor - Ine 1 Wakgood", output);
         Assert.Contains("Info/modeDrop/Label: Wakgood", output);
-        // 단노트 일곱과 1000ms 롱노트 하나(1 + 8틱)
-        Assert.Contains("Info/comboCountText: 16", output);
+        // 단노트 열하나와 1000ms 롱노트 하나(1 + 8틱)
+        Assert.Contains("Info/comboCountText: 20", output);
         Assert.Contains("SystemPopup/messageText: 파일 저장 완료", output);
         Assert.Equal(before.notes, Chart(game, "Ine 1", "Ine 1 Wakgood").notes);
     }

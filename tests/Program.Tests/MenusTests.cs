@@ -19,7 +19,7 @@ public class MenusTests
             + "DownArrow\nReturn\nwait 0.5\nLeftArrow\nDownArrow\nRightArrow\nwait 0.3\nscreen\nEscape\nwait 0.3\n"
             + "DownArrow\nReturn\nwait 0.5\nReturn\nwait 0.3\nA\nwait 0.5\nRightArrow\nReturn\nwait 0.3\nJ\nwait 0.5\nRightArrow\nRightArrow\nReturn\nwait 0.3\nEscape\nwait 0.5\nscreen\nEscape\nwait 0.3\n"
             + "DownArrow\nReturn\nwait 0.5\nReturn\nwait 0.5\nscreen\nRightArrow\nReturn\nwait 0.5\nEscape\nwait 0.3\nEscape\nwait 1.5\n"
-            + "UpArrow\nUpArrow\nUpArrow\nUpArrow\nwait 1\nReturn\nuntil musicNameText\nwait 4.1\nA\nwait 0.2333\nK\nwait 0.2333\nF\nwait 0.1\nscreen");
+            + "UpArrow\nUpArrow\nUpArrow\nwait 1\nReturn\nuntil musicNameText\nwait 4.1\nA\nwait 0.2333\nK\nwait 0.2333\nF\nwait 0.1\nscreen");
         Assert.Contains("Option/Menu/Continue/Selected: ▶", output);
         Assert.Contains("Option/Menu/Sound/Label: Sound", output);
         Assert.Contains("Option/Display/Mode/value: 윈도우", output);
@@ -94,11 +94,10 @@ public class MenusTests
     [Fact]
     public void RandomPlaysASongInTheRangeNotPlayedLately()
     {
-        // 12-16 레벨의 곡 여덟 가운데 일곱은 최근에 했다.
+        // 목록 맨 앞의 랜덤 곡: 12-16 레벨의 곡(Minsu 16) 둘 가운데 Ine 1 은 최근에 했다.
         var record = new UserRecord();
-        record.playedRandomList.AddRange(new[] { "Ine 1", "Jingburger 1", "Lilpa 1", "Uma legend", "Jururu 1", "Viichan 1", "Only You" });
+        record.playedRandomList.Add("Ine 1");
         using var game = Songs.Shared.NewGame().Seen().Set("USER_RECORD", record);
-        AddRandom(game);
         string min = string.Concat(Enumerable.Repeat("RightArrow\n", 12));
         string output = game.Run(Game.ToMain + "UpArrow\nUpArrow\nUpArrow\nUpArrow\nwait 1\nLeftShift\nwait 0.5\n" + min + "wait 0.3\nscreen\nDownArrow\nLeftArrow\nRightArrow\nwait 0.3\nscreen\n"
             + "Return\nwait 0.5\nReturn\nuntil musicNameText\nwait 0.5\nscreen");
@@ -106,10 +105,10 @@ public class MenusTests
         Assert.Contains("SystemPopup/messageText: 레벨 구간은 3이하로 줄어들 수 없습니다.", output);
         string range = output.Substring(output.LastIndexOf("RandomLevel/Label"));
         Assert.Equal(Enumerable.Range(12, 5).Select(i => i.ToString()), Regex.Matches(range, "RandomLevel/Level(\\d+)/Checkmark").Select(m => m.Groups[1].Value));
-        Assert.Contains("Game/GearEffecter/musicNameText: Gosegu Song 1 (Minsu)", output);
+        Assert.Contains("Game/GearEffecter/musicNameText: Jururu Song 1 (Minsu)", output);
         var closet = game.Save<Closet>("USER_CLOSET");
         Assert.Equal((12, 16), (closet.randomLevelMin, closet.randomLevelMax));
-        Assert.Equal("Gosegu 1", game.Save<UserRecord>("USER_RECORD").playedRandomList.Last());
+        Assert.Equal("Jururu 1", game.Save<UserRecord>("USER_RECORD").playedRandomList.Last());
     }
 
     [Fact]
@@ -175,12 +174,5 @@ public class MenusTests
         var archive = JObject.Parse(CryptManager.Decrypt((string)game.Prefs["USER_ARCHIVEMENT"]));
         Assert.Equal(100, (int)archive["stone"]);
         Assert.Equal(1, (int)archive["save"].First(a => (int)a["id"] == (int)ARCHIVEMENT.Hentai)["currentLevel"]);
-    }
-
-    /// <summary>목록 맨 앞의 랜덤 곡(카테고리 None): 고르면 레벨 범위 안의 다른 곡을 한다.</summary>
-    private static void AddRandom(Game game)
-    {
-        var info = new MusicInfo { title = "Random", artist = "???", bpm = 120, musicCategory = MUSIC_CATEGORY.None, time = 8 };
-        game.AddSong("Random", info, new MusicSheet.SheetData { fileName = "Random Messi", mode = MODE.Messi, level = 1, notes = new NoteData[0] });
     }
 }

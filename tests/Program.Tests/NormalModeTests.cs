@@ -9,8 +9,8 @@ using Xunit;
 /// <summary>일반 모드: Title 의 Normal 부터 싱크 조절 룸, 곡 선택, 게임, 게임 오버, 일시정지, 오토, 결과.</summary>
 public class NormalModeTests
 {
-    // 곡 선택(기본으로 고른 곡은 다섯째인 Jingburger Song 2)에서 맨 앞의 곡(Ine Song 1 또는 시험 곡)으로
-    private const string ToFirst = Game.ToMain + "UpArrow\nUpArrow\nUpArrow\nUpArrow\nwait 1\n";
+    // 곡 선택(기본으로 고른 곡은 다섯째인 Jingburger Song 1)에서 맨 앞의 랜덤 다음 곡(Ine Song 1 또는 시험 곡)으로
+    private const string ToFirst = Game.ToMain + "UpArrow\nUpArrow\nUpArrow\nwait 1\n";
     // 곡이 시작되는 화면을 보고 첫 노트(1000ms)까지 기다림
     private const string ToFirstNote = "Return\nuntil musicNameText\nwait 4.1\n";
 
@@ -40,8 +40,8 @@ public class NormalModeTests
     {
         using var game = Songs.Shared.NewGame().Seen();
         string output = game.Run(Game.ToMain + "screen\nDownArrow\nRightBracket\nRightBracket\nRightArrow\nAlpha2\nwait 1\nscreen\nReturn\nuntil scene: Game");
-        Assert.Contains("barRect/Bar0/titleText: Ine Song 1", output);
-        Assert.Contains("MusicInfo/titleText: Jingburger Song 2", output);
+        Assert.Contains("barRect/Bar0/titleText: Random", output);
+        Assert.Contains("MusicInfo/titleText: Jingburger Song 1", output);
         Assert.Contains("Categorys/Waktaverse/lockImage: [lock]", output);
         string after = output.Substring(output.LastIndexOf("Main/MainMusicLister/speedText"));
         Assert.Contains("speedText: 현재 배속 : X3.1", after);
@@ -64,25 +64,25 @@ public class NormalModeTests
     {
         using var game = Songs.Shared.NewGame().Seen();
         string output = game.Run(Game.ToMain + "RightArrow\nwait 0.5\nReturn\nwait 0.6\nscreen\nuntil musicNameText\nwait 3\nscreen");
-        Assert.Contains("MainLoading/LoadingPanel/titleText: Jingburger Song 2", output);
+        Assert.Contains("MainLoading/LoadingPanel/titleText: Jingburger Song 1", output);
         Assert.Contains("MainLoading/LoadingPanel/Mode1: Angel", output);
         Assert.Contains("scene: Game", output);
-        Assert.Contains("GearEffecter/musicNameText: Jingburger Song 2 (Angel)", output);
-        // Angel 채보의 첫 노트: 1000ms(25ms 단위로 40번째), 1번 줄
-        Assert.Contains("noteParent/Note_40_1/noteImage", output);
+        Assert.Contains("GearEffecter/musicNameText: Jingburger Song 1 (Angel)", output);
+        // Angel 채보의 첫 노트: 1000ms(128 bpm 한 마디의 64분의 34), 0번 줄
+        Assert.Contains("noteParent/Note_34_0/noteImage", output);
     }
 
     [Fact]
     public void KeysOnTheNotesTimesArePerfectAndUnpressedNotesMiss()
     {
         using var game = Songs.Shared.NewGame().Seen();
-        // Ine Song 1 Messi: 1000ms D, 1250ms K, 1500ms J, 1750ms 부터 F 롱노트(누르지 않음)
+        // Ine Song 1 Messi: 1000ms D, 1250ms K, 1500ms J, 1750ms F(누르지 않음), 2000ms 부터 D 롱노트
         string output = game.Run(ToFirst + ToFirstNote + "D\nwait 0.2333\nK\nwait 0.2333\nJ\nwait 0.1\nscreen\nwait 0.4\nscreen");
         int last = output.LastIndexOf("hpImage");
         string hits = output.Substring(0, last), missed = output.Substring(last);
         Assert.Contains("JudgeUI/judgeText: 레게노", hits);
         Assert.Contains("ComboUI/comboText: 3", hits);
-        Assert.Contains("scoreText: 262500", hits);
+        Assert.Contains("scoreText: 210000", hits);
         Assert.Contains("JudgeUI/judgeText: 응 아니야", missed);
         Assert.Contains("hpImage: [hp] 95%", missed);
         Assert.DoesNotContain("ComboUI/comboText: 3", missed);
@@ -92,10 +92,10 @@ public class NormalModeTests
     public void GameOverWhenHpRunsOutIsRecordedAsAFail()
     {
         using var game = Songs.Shared.NewGame().Seen();
-        AddSong(game, 24, MODE.Messi);
-        string output = game.Run(ToFirst + "Return\nuntil GAME OVER\nwait 4\nscreen");
+        // Ine Song 1 Minsu(16): 20 노트, 80 씩 13 번 놓치면 HP 1000 이 다한다.
+        string output = game.Run(ToFirst + "RightArrow\nRightArrow\nRightArrow\nwait 0.5\nReturn\nuntil GAME OVER\nwait 4\nscreen");
         Assert.Contains("Game/GameOver/menuWindow/Retry/Selected: ▶", output);
-        var high = game.Save<UserRecord>("USER_RECORD").GetHighScore("Aaa", MODE.Messi, false);
+        var high = game.Save<UserRecord>("USER_RECORD").GetHighScore("Ine 1", MODE.Minsu, false);
         Assert.Equal(1, high.failCount);
         Assert.Equal(0, high.clearCount);
         var archive = JObject.Parse(CryptManager.Decrypt((string)game.Prefs["USER_ARCHIVEMENT"]));
@@ -139,7 +139,7 @@ public class NormalModeTests
         Assert.Contains("autoModePanel/Label: AUTO PLAY", output);
         Assert.Contains("JudgeUI/judgeText: 레게노", output);
         Assert.Contains("Result/SCORE/panel/scoreText: 0", output);
-        var high = game.Save<UserRecord>("USER_RECORD").GetHighScore("Jingburger 2", MODE.Messi, false);
+        var high = game.Save<UserRecord>("USER_RECORD").GetHighScore("Jingburger 1", MODE.Messi, false);
         Assert.Equal(0, high.noteScore.score);
         Assert.Equal(0, high.clearCount);
     }
