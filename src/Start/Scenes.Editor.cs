@@ -134,7 +134,7 @@ public static partial class Scenes
         EditButton(panel, "CancelButton", "취소", 200, -300, directory.OnCancel);
 
         // 곡 정보 창: 제목, 가수, BPM, 주소, 버전, 시간, 분류 둘, 박자.
-        var musicInfo = Add<EditMusicInfo>("MusicInfo", root.transform);
+        var musicInfo = Add<EditMusicInfo>("MusicInfoWindow", root.transform);
         musicInfo.transform.localPosition = new Vector3(-600, 0);
         var infoPanel = Get<GameObject>(musicInfo, "panel").transform;
         EditUnder(musicInfo, infoPanel, "cancelButton", "windowText", "titleText", "artistText", "bpmText", "urlText", "versionText", "timeText",

@@ -45,11 +45,17 @@ namespace UnityEngine.UI
         public string text { get; set; } = string.Empty;
     }
 
-    public abstract class Selectable : Behaviour
+    public abstract class Selectable : Behaviour, IPointerDownHandler
     {
         public bool interactable { get; set; } = true;
 
         public virtual void Select() => EventSystem.current.SetSelectedGameObject(gameObject);
+
+        /// <summary>누름은 여기서 받는다(부모에게 가지 않는다): 왼쪽 단추면 이것을 고른다.</summary>
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (interactable && eventData.button == PointerEventData.InputButton.Left) Select();
+        }
 
         public Selectable FindSelectableOnUp() => FindSelectable(1);
 

@@ -30,7 +30,7 @@ public class EditorTests
         Assert.Contains("fileNameText: Aaa", output);
         Assert.Contains("fileNameText: Ine 1", output);
         Assert.DoesNotContain("fileNameText: NoAudio", output);
-        Assert.Contains("MusicInfo/panel/windowText: 기본 정보 입력: Aaa", output);
+        Assert.Contains("MusicInfoWindow/panel/windowText: 기본 정보 입력: Aaa", output);
         Assert.Contains("Popup/messageText: 제목을 입력해주세요.", output);
         Assert.Contains("Popup/messageText: BPM을 입력해주세요.", output);
         Assert.Contains("Info/titleText: Aaa Song", output);
@@ -120,21 +120,27 @@ public class EditorTests
     public void SpacePlaysAndPausesWheelAndSliderMoveKeysSetSpeedAndSnap()
     {
         using var game = Songs.Shared.NewGame();
-        string output = game.Run(Open("Ine 1") + "Space\nwait 1\nscreen\nSpace\nwait 0.2\nclick Slider\nwait 0.2\nscreen\nSpace\nwait 0.5\nscreen\n"
-            + "hold LeftControl 0.1\nSpace\nwait 0.3\nscreen\nclick Gear\nwheel 1\nwait 0.1\nwheel 1\nwait 0.1\nscreen\n"
+        string output = game.Run(Open("Ine 1") + "click PlayButton\nwait 1\nscreen\nclick PlayButton\nwait 0.5\nscreen\nclick Slider\nwait 0.2\nscreen\n"
+            + "Space\nwait 0.5\nscreen\nhold LeftControl 0.1\nSpace\nwait 0.3\nscreen\nSpace\nwait 0.5\nclick StopButton\nwait 0.3\nscreen\n"
+            + "click Gear\nwheel 1\nwait 0.1\nwheel 1\nwait 0.1\nscreen\n"
             + "Alpha2\nwait 0.1\nhold LeftControl 0.1\nwheel 1\nwait 0.2\nhold LeftAlt 0.1\nwheel 1\nwait 0.2\nscreen", "Editor");
 
         string[] screens = output.Split("Editor/Background").Skip(1).ToArray();
         Assert.Contains("Slider/PlayButton/Label: Pause", screens[0]);
         Assert.Contains("Slider/timeText: 00:01:0", screens[0]);
-        Assert.Contains("Slider/timeText: 00:04:000", screens[1]);
-        Assert.Contains("Slider/timeText: 00:04:5", screens[2]);
-        Assert.Contains("Slider/timeText: 00:00:000", screens[3]);
-        Assert.Contains("Slider/PlayButton/Label: Play", screens[3]);
-        Assert.Matches("Slider/timeText: 00:00:2[45]\\d", screens[4]);
-        Assert.Contains("Info/speedText: 3.2", screens[5]);
-        Assert.Contains("GearBase/speedText: x3.2", screens[5]);
-        Assert.Contains("Info/beatSnapText: 1/2", screens[5]);
+        Assert.Contains("Slider/PlayButton/Label: Play", screens[1]);
+        Assert.Equal(Regex.Match(screens[0], "timeText: .*").Value, Regex.Match(screens[1], "timeText: .*").Value);
+        Assert.Contains("Slider/timeText: 00:04:000", screens[2]);
+        Assert.Contains("Slider/timeText: 00:04:5", screens[3]);
+        foreach (var stopped in new[] { screens[4], screens[5] })
+        {
+            Assert.Contains("Slider/timeText: 00:00:000", stopped);
+            Assert.Contains("Slider/PlayButton/Label: Play", stopped);
+        }
+        Assert.Matches("Slider/timeText: 00:00:2[45]\\d", screens[6]);
+        Assert.Contains("Info/speedText: 3.2", screens[7]);
+        Assert.Contains("GearBase/speedText: x3.2", screens[7]);
+        Assert.Contains("Info/beatSnapText: 1/2", screens[7]);
     }
 
     [Fact]
