@@ -48,8 +48,12 @@ public static partial class Scenes
 
         Add<Fader>("Fader", root.transform);
 
+        // 업적 팝업: 애니메이션이 도는 동안 panel 과 그 안의 그림과 글이 보인다.
         var archive = Add<ArchivementPopup>("ArchivementPopup", root.transform);
-        Clip(Get<Animation>(archive, "anim"), "ArchivementPopup", 2f);
+        var anim = Get<Animation>(archive, "anim");
+        EditUnder(archive, anim.transform, "panel");
+        EditUnder(archive, Get<GameObject>(archive, "panel").transform, "iconImage", "frameImage", "titleText", "descriptionText");
+        Clip(anim, "ArchivementPopup", 2f).SetCurve("panel", typeof(GameObject), "m_IsActive", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(2f, 0f)));
     }
 
     /// <summary>애니메이션에 그 길이의 자리표시 클립과, 끝에 보낼 이벤트를 붙인다.</summary>

@@ -20,6 +20,8 @@ public static partial class Scenes
         var equip = Equip(root);
         Set(lister, "closetManager", closet);
         Set(lister, "equipManager", equip);
+        closet.onClose.AddListener(lister.OnUpdateModeSetting);
+        equip.onClose.AddListener(lister.OnUpdateModeSetting);
 
         // 튜토리얼의 뒷장: 3장에서 옷장이 열리고 5장에서 닫히며, 6장에서 장비 창이 열리고 7장에서 닫힌다.
         var tutorial = Get<StoryTutorial>(lister, "normalTutorial");

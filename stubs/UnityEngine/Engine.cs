@@ -556,6 +556,7 @@ namespace UnityEngine
                 destroyQueue.Remove(obj);
                 DestroyNow(obj);
             }
+            SceneManager.undrawn.Clear();
             SceneManager.ProcessRequests();
             PlayerPrefs.Flush();
         }
@@ -777,7 +778,7 @@ namespace UnityEngine
         {
             foreach (var go in AllGameObjects())
             {
-                if (!go.activeInHierarchy) continue;
+                if (!go.activeInHierarchy || SceneManager.undrawn.Contains(go.transform.root.gameObject.sceneHandle)) continue;
                 foreach (var c in go.components)
                 {
                     string text = c is UI.Text t && t.enabled ? t.text

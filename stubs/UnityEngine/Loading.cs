@@ -24,6 +24,8 @@ namespace UnityEngine.SceneManagement
         internal const int DontDestroyOnLoadHandle = -1;
 
         internal static readonly Dictionary<int, string> loaded = new Dictionary<int, string>();
+        /// <summary>불러온 뒤 아직 첫 프레임(그 스크립트들의 Start)이 돌지 않아 그려지지 않은 씬.</summary>
+        internal static readonly HashSet<int> undrawn = new HashSet<int>();
         private static readonly List<(string name, LoadSceneMode mode, bool unload, AsyncOperation op)> requests = new List<(string, LoadSceneMode, bool, AsyncOperation)>();
         private static int nextHandle = 1;
         private static int activeHandle;
@@ -78,6 +80,7 @@ namespace UnityEngine.SceneManagement
             }
             int handle = nextHandle++;
             loaded[handle] = sceneName;
+            undrawn.Add(handle);
             if (mode == LoadSceneMode.Single) activeHandle = handle;
             Console.WriteLine("scene: " + sceneName + (mode == LoadSceneMode.Additive ? " (additive)" : string.Empty));
             int before = buildingHandle;
@@ -106,6 +109,7 @@ namespace UnityEngine.SceneManagement
         internal static void Reset()
         {
             loaded.Clear();
+            undrawn.Clear();
             requests.Clear();
             activeHandle = buildingHandle = 0;
         }

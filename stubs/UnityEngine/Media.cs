@@ -127,14 +127,44 @@ namespace UnityEngine
         public int intParameter;
     }
 
+    public struct Keyframe
+    {
+        public float time;
+        public float value;
+
+        public Keyframe(float time, float value)
+        {
+            this.time = time;
+            this.value = value;
+        }
+    }
+
+    /// <summary>키의 값은 다음 키까지 그대로다(켜고 끄는 값의 곡선처럼).</summary>
+    public sealed class AnimationCurve
+    {
+        public Keyframe[] keys { get; set; }
+
+        public AnimationCurve(params Keyframe[] keys) => this.keys = keys;
+
+        public float Evaluate(float time) => keys.Where(k => k.time <= time).Select(k => k.value).DefaultIfEmpty(keys[0].value).Last();
+    }
+
     public sealed class AnimationClip : Object
     {
         internal readonly List<AnimationEvent> events = new List<AnimationEvent>();
+        internal readonly List<(string path, AnimationCurve curve)> activeCurves = new List<(string, AnimationCurve)>();
 
         public float length { get; set; } = 0.5f;
         public bool loop { get; set; }
 
         public void AddEvent(AnimationEvent evt) => events.Add(evt);
+
+        /// <summary>이 대역은 GameObject 의 m_IsActive(켜고 끄기)만 움직인다.</summary>
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
+        {
+            if (type != typeof(GameObject) || propertyName != "m_IsActive") throw new NotSupportedException(propertyName);
+            activeCurves.Add((relativePath, curve));
+        }
     }
 
     public sealed class AnimationState
@@ -184,6 +214,7 @@ namespace UnityEngine
             if (clip == null && !states.ContainsKey(animation)) clip = State(animation).clip;
             playing = State(animation);
             playing.time = playing.speed < 0 ? playing.clip.length : 0;
+            Sample(playing);
             if (playing.clip.length <= 0) Finish();
             return true;
         }
@@ -208,6 +239,7 @@ namespace UnityEngine
             foreach (var e in state.clip.events.Where(e => e.time > lo && e.time <= hi || before == 0 && e.time == 0).ToArray())
                 Send(e);
             if (playing != state) return;
+            Sample(state);
             if (state.time >= state.clip.length || state.time < 0)
             {
                 if (state.clip.loop) state.time = state.speed >= 0 ? 0 : state.clip.length;
@@ -221,6 +253,13 @@ namespace UnityEngine
             if (state.clip.length <= 0)
                 foreach (var e in state.clip.events.ToArray()) Send(e);
             if (playing == state) playing = null;
+        }
+
+        private void Sample(AnimationState state)
+        {
+            float time = Math.Clamp(state.time, 0, state.clip.length);
+            foreach (var (path, curve) in state.clip.activeCurves)
+                (path.Length == 0 ? transform : transform.Find(path))?.gameObject.SetActive(curve.Evaluate(time) > 0.5f);
         }
 
         private void Send(AnimationEvent e)

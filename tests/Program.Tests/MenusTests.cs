@@ -17,7 +17,7 @@ public class MenusTests
         string output = game.Run(Game.ToMain + "Escape\nwait 1\nscreen\nRightArrow\nReturn\nwait 0.5\nLeftArrow\nLeftArrow\nDownArrow\nRightArrow\nwait 0.3\nscreen\nEscape\nwait 0.3\n"
             + "DownArrow\nReturn\nwait 0.5\nRightArrow\nDownArrow\nDownArrow\nRightArrow\nwait 0.3\nscreen\nEscape\nwait 0.3\n"
             + "DownArrow\nReturn\nwait 0.5\nLeftArrow\nDownArrow\nRightArrow\nwait 0.3\nscreen\nEscape\nwait 0.3\n"
-            + "DownArrow\nReturn\nwait 0.5\nReturn\nwait 0.3\nA\nwait 0.5\nRightArrow\nReturn\nwait 0.3\nJ\nwait 0.5\nRightArrow\nRightArrow\nReturn\nwait 0.3\nEscape\nwait 0.5\nscreen\nEscape\nwait 0.3\n"
+            + "DownArrow\nReturn\nwait 0.5\nReturn\nwait 0.3\nscreen\nA\nwait 0.5\nscreen\nRightArrow\nReturn\nwait 0.3\nJ\nwait 0.5\nRightArrow\nRightArrow\nReturn\nwait 0.3\nEscape\nwait 0.5\nscreen\nEscape\nwait 0.3\n"
             + "DownArrow\nReturn\nwait 0.5\nReturn\nwait 0.5\nscreen\nRightArrow\nReturn\nwait 0.5\nEscape\nwait 0.3\nEscape\nwait 1.5\n"
             + "UpArrow\nUpArrow\nUpArrow\nwait 1\nReturn\nuntil musicNameText\nwait 4.1\nA\nwait 0.2333\nK\nwait 0.2333\nF\nwait 0.1\nscreen");
         Assert.Contains("Option/Menu/Continue/Selected: ▶", output);
@@ -28,6 +28,8 @@ public class MenusTests
         Assert.Contains("Option/Game/GearPosition/value: 중앙", output);
         Assert.Contains("Option/Key/Key0/keyText: A\nOption/Key/Key0/Label: 1번 줄\nOption/Key/Key1/keyText: J\nOption/Key/Key1/Label: 2번 줄\nOption/Key/Key2/keyText: F", output);
         Assert.Contains("Option/Key/Key3/keyText: K", output);
+        // 키를 묻는 글은 키를 받거나 ESC 로 취소하면 사라진다.
+        Assert.Single(Regex.Matches(output, "popupAnim/Label: 바꿀 키를 누르세요"));
         Assert.Contains("Popup/messageText: <경고>\\n데이터 파일을 삭제할까요?", output);
         Assert.Contains("ComboUI/comboText: 3", output);
         Assert.DoesNotContain("JudgeUI/judgeText: 응 아니야", output);
@@ -54,10 +56,14 @@ public class MenusTests
         closet.BuyItem(SKIN_MEMBER.INE, false);
         closet.BuyItem(SE_HIT.CLAP, false);
         using var game = Songs.Shared.NewGame().Seen().Set("USER_CLOSET", closet);
-        // 패턴 미러, 원형 노트, 타격음: 챱(잠김) 거절 뒤 박수, 스킨: 아이네, 징버거(잠김) 거절
-        string output = game.Run(Game.ToMain + "LeftControl\nwait 1\nscreen\nDownArrow\nRightArrow\nDownArrow\nDownArrow\nRightArrow\nDownArrow\nRightArrow\nReturn\nwait 0.3\nscreen\n"
-            + "RightArrow\nReturn\nwait 0.3\nDownArrow\nRightArrow\nReturn\nRightArrow\nReturn\nwait 0.5\nscreen\nLeftControl\nwait 1\nReturn\nuntil musicNameText\nwait 1\nscreen");
+        // 모드 플러스, 패턴 미러, 원형 노트, 타격음: 챱(잠김) 거절 뒤 박수, 스킨: 아이네, 징버거(잠김) 거절
+        string output = game.Run(Game.ToMain + "LeftControl\nwait 1\nscreen\nRightArrow\nDownArrow\nRightArrow\nDownArrow\nDownArrow\nRightArrow\nDownArrow\nRightArrow\nReturn\nwait 0.3\nscreen\n"
+            + "RightArrow\nReturn\nwait 0.3\nDownArrow\nRightArrow\nReturn\nRightArrow\nReturn\nwait 0.5\nscreen\nLeftControl\nwait 1\nscreen\nReturn\nuntil musicNameText\nwait 1\nscreen");
         Assert.Contains("Main/Closet/Mode/optionText: 일반", output);
+        // 닫으면 곡 정보가 곧바로 새 모드와 패턴을 보인다.
+        string closed = output.Substring(output.LastIndexOf("Main/MainMusicLister"), output.IndexOf("scene: Game") - output.LastIndexOf("Main/MainMusicLister"));
+        Assert.Contains("Main/MusicInfo/plusFrame/Label: PLUS", closed);
+        Assert.Contains("Main/MusicInfo/mirrorFrame/Label: MIRROR", closed);
         Assert.Contains("Main/Closet/Pattern/optionText: 미러", output);
         Assert.Contains("Main/Closet/Circle/optionText: ON", output);
         Assert.Contains("Main/Closet/Hit/iconRect/CHAP/lockedPanel: [lock]", output);
@@ -66,6 +72,7 @@ public class MenusTests
         Assert.Contains("Main/Closet/pivotBasement/GearBack_jingburger(Clone)/hpImage", output);
         Assert.Contains("Game/NoteField/gearBackPivot/GearBack_ine(Clone)/judgeBar: [ine_judgebar_c]", output);
         var saved = game.Save<Closet>("USER_CLOSET");
+        Assert.True(saved.isPlusMode);
         Assert.Equal(PATTERN.MIRROR, saved.pattern);
         Assert.True(saved.isCircleNote);
         Assert.Equal(SE_HIT.CLAP, saved.hitType);
@@ -78,7 +85,7 @@ public class MenusTests
         using var game = Songs.Shared.NewGame().Seen();
         // 객관안J, 페리도트그린J, 치즐도구J 를 장착하고 넷째(깨부J)는 거절, Messi 에 적용
         string output = game.Run(Game.ToMain + "Space\nwait 1\nRightArrow\nRightArrow\nRightArrow\nReturn\nRightArrow\nReturn\nRightArrow\nReturn\nRightArrow\nReturn\nwait 0.3\nscreen\n"
-            + "LeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nDownArrow\nReturn\nwait 0.3\nSpace\nwait 1\nDownArrow\nUpArrow\nwait 1\nscreen\nReturn\nuntil musicNameText\nwait 1.5\nscreen");
+            + "LeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nDownArrow\nReturn\nwait 0.3\nSpace\nwait 1\nscreen\nReturn\nuntil musicNameText\nwait 1.5\nscreen");
         Assert.Contains("Persistent/SystemPopup/messageText: 최대 3장까지만 선택할 수 있습니다.", output);
         Assert.Contains("Main/Equip/Slot2/nameText: 치즐도구J", output);
         Assert.Contains("Main/Equip/Card6/Selected: ▶", output);
@@ -159,7 +166,7 @@ public class MenusTests
     public void CreditsTalkToEveryMemberAndTheEasterEgg()
     {
         using var game = Songs.Shared.NewGame().Seen();
-        string talks = string.Concat(Enumerable.Repeat("DownArrow\nwait 5\nscreen\n", 21));
+        string talks = string.Concat(Enumerable.Repeat("DownArrow\nwait 5\nscreen\n", 20)) + "DownArrow\nwait 1\nscreen\nwait 4\nscreen\n";
         // 팀원 카드에서 Return 세 번은 그림을 바꾼다. 창을 다시 열면 헨타이의 횟수는 처음부터이고, 한 번에 두 장을 바꾸면 헨타이다.
         string output = game.Run(Game.ToTitleMenu + "DownArrow\nDownArrow\nReturn\nwait 5\nscreen\nReturn\nReturn\nReturn\nwait 0.5\nscreen\n" + talks
             + "Escape\nwait 0.5\nDownArrow\nDownArrow\nReturn\nwait 1\nscreen\nReturn\nReturn\nReturn\nwait 0.5\nDownArrow\nwait 1\nReturn\nReturn\nReturn\nwait 0.5\nEscape\nwait 2");
@@ -169,7 +176,9 @@ public class MenusTests
         Assert.Equal(22, Regex.Matches(output, "DevelopWindow/nameText: (팀원\\d+)").Select(m => m.Groups[1].Value).Distinct().Count());
         Assert.Contains("Title/DevelopWindow/Developer01/oneImage: [developer_egg]", output);
         Assert.Contains("Title/DevelopWindow/Developer01/oneImage: [developer01]", output.Substring(output.LastIndexOf("DevelopWindow/nameText: 팀원22")));
-        Assert.Contains("Persistent/ArchivementPopup/titleText: 살려주세요!", output);
+        // 모두를 본 업적의 팝업은 애니메이션(2초) 동안만 보인다.
+        Assert.Single(Regex.Matches(output, "Persistent/ArchivementPopup/anim/panel/titleText: 살려주세요!"));
+        Assert.Single(Regex.Matches(output, "ArchivementPopup/anim/panel/descriptionText"));
         Assert.Equal(new[] { "1", "1", "2" }, Regex.Matches(output, "^\\d$", RegexOptions.Multiline).Select(m => m.Value));
         var archive = JObject.Parse(CryptManager.Decrypt((string)game.Prefs["USER_ARCHIVEMENT"]));
         Assert.Equal(100, (int)archive["stone"]);

@@ -150,7 +150,7 @@ public class NormalModeTests
         using var game = Songs.Shared.NewGame().Seen();
         AddSong(game, 4, MODE.Messi);
         string output = game.Run(ToFirst + ToFirstNote + "D\nwait 0.2333\nF\nwait 0.2333\nJ\nwait 0.2333\nK\n"
-            + "until Result/SCORE/panel/scoreText\nwait 3\nscreen\nTab\nwait 0.5\nscreen\nReturn\nwait 0.5\nReturn\nuntil 현재 배속 : X\nwait 1\nscreen");
+            + "until Enter : 곡 선택으로\nscreen\nTab\nwait 0.5\nscreen\nReturn\nwait 0.5\nReturn\nuntil 현재 배속 : X\nwait 1\nscreen");
         Assert.Contains("Result/PERFECT/panel/scoreText: 4", output);
         Assert.Contains("Result/MISS/panel/scoreText: 0", output);
         Assert.Contains("Result/MAXCOMBO/panel/scoreText: 4", output);

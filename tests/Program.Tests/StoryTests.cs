@@ -181,6 +181,7 @@ public class StoryTests
         Assert.Contains("StoryTalker(Clone)/textAnim/text: 이야기의 끝입니다.", output);
         Assert.Contains("FinalEnd/Label: THE END", output);
         Assert.Equal(new[] { "FinalEnd", "Title" }, Regex.Matches(output, "scene: (\\w+)").Select(m => m.Groups[1].Value).TakeLast(2));
+        Assert.DoesNotContain("Exception", output);
         var save = game.Save<StorySaveData>("USER_STORY");
         Assert.Equal((16, false), (save.storyLevel, save.isHaveStory));
         Assert.Equal(1, game.Save<UserRecord>("USER_RECORD").storyClearCount[(int)STORY_DIFFICULT.Easy]);

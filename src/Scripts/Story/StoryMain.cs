@@ -113,6 +113,7 @@ public class StoryMain : MusicSelectRoot
                 BundlePackage.storyBundle.value.isHaveStory = false;
                 BundlePackage.storyBundle.SaveStory();
                 SceneManager.LoadScene("FinalEnd");
+                yield break;
             }
 
             yield return StartCoroutine(CheckIntro());
