@@ -53,7 +53,13 @@ public static partial class Scenes
         var anim = Get<Animation>(archive, "anim");
         EditUnder(archive, anim.transform, "panel");
         EditUnder(archive, Get<GameObject>(archive, "panel").transform, "iconImage", "frameImage", "titleText", "descriptionText");
-        Clip(anim, "ArchivementPopup", 2f).SetCurve("panel", typeof(GameObject), "m_IsActive", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(2f, 0f)));
+        ShownWhilePlaying(Clip(anim, "ArchivementPopup", 2f), "panel");
+    }
+
+    /// <summary>클립이 도는 동안 그 경로(빈 글이면 애니메이션의 오브젝트)를 켜고, 클립의 끝에 끈다.</summary>
+    public static void ShownWhilePlaying(AnimationClip clip, string path)
+    {
+        clip.SetCurve(path, typeof(GameObject), "m_IsActive", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(clip.length, 0f)));
     }
 
     /// <summary>애니메이션에 그 길이의 자리표시 클립과, 끝에 보낼 이벤트를 붙인다.</summary>

@@ -69,7 +69,7 @@ public static partial class Scenes
         Label(key.transform, "키 설정: ← → 로 줄, Enter 뒤에 바꿀 키를 누르기, ESC 로 닫기");
         var popup = Get<Animation>(key, "popupAnim");
         Clip(popup, "PopupSideOpen", 0.2f);
-        Clip(popup, "PopupSideClose", 0.2f).SetCurve(string.Empty, typeof(GameObject), "m_IsActive", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.2f, 0f)));
+        ShownWhilePlaying(Clip(popup, "PopupSideClose", 0.2f), string.Empty);
         Label(popup.transform, "바꿀 키를 누르세요 (ESC: 취소)");
         var keys = Enumerable.Range(0, 4).Select(i =>
         {
