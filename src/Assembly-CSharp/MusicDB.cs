@@ -53,11 +53,11 @@ public class MusicDB : MonoBehaviour
             switch (Path.GetExtension(path))
             {
                 case ".info":
-                    if (!path.Contains("_hidden")) info = LoadJsonFile<MusicInfo>(path);
+                    if (!Path.GetFileName(path).ToLower().Contains("_hidden")) info = LoadJsonFile<MusicInfo>(path);
                     break;
 
                 case ".ogg":
-                    if (!path.Contains("_hidden"))
+                    if (!Path.GetFileName(path).ToLower().Contains("_hidden"))
                     {
                         audioClip = await LoadAudioHandler(path);
                         rootFileName = Path.GetFileName(path).Replace(".ogg", string.Empty);
@@ -116,14 +116,14 @@ public class MusicDB : MonoBehaviour
                         {
                             previewUrl = path;
                         }
-                        else if (!path.ToLower().Contains("hidden"))
+                        else if (!Path.GetFileName(path).ToLower().Contains("hidden"))
                         {
                             videoUrl = path;
                         }
                         break;
 
                     case ".ogg":
-                        if (!path.ToLower().Contains("hidden"))
+                        if (!Path.GetFileName(path).ToLower().Contains("hidden"))
                         {
                             isAudio = true;
                             audioPath = path;
@@ -133,8 +133,8 @@ public class MusicDB : MonoBehaviour
                 }
             }
 
-            var videoSelectPaths = paths.Where(path => path.ToLower().Contains("hidden") && Path.GetExtension(path) == ".mp4").OrderBy(path => path);
-            var audioSelectPaths = paths.Where(path => path.ToLower().Contains("hidden") && Path.GetExtension(path) == ".ogg").OrderBy(path => path);
+            var videoSelectPaths = paths.Where(path => Path.GetFileName(path).ToLower().Contains("hidden") && Path.GetExtension(path) == ".mp4").OrderBy(path => path);
+            var audioSelectPaths = paths.Where(path => Path.GetFileName(path).ToLower().Contains("hidden") && Path.GetExtension(path) == ".ogg").OrderBy(path => path);
 
             var scrollCount = videoSelectPaths?.Count() ?? 0;
             var audioSelectCount = audioSelectPaths?.Count() ?? 0;
@@ -148,7 +148,7 @@ public class MusicDB : MonoBehaviour
             var tag = "hidden";
             foreach (var path in videoSelectPaths)
             {
-                var startIndex = path.IndexOf(tag) + tag.Length;
+                var startIndex = path.LastIndexOf(tag, StringComparison.OrdinalIgnoreCase) + tag.Length;
                 var endIndex = path.IndexOf(".mp4");
 
                 var itemIndex = 0;
@@ -158,12 +158,13 @@ public class MusicDB : MonoBehaviour
                     itemIndex = int.Parse(value) - 1;
                 }
 
+                while (musicPacks.Length <= itemIndex) musicPacks = musicPacks.Append(new MusicBundle.MusicPack(videoUrl, audioPath)).ToArray();
                 musicPacks[itemIndex].videoUrl = path;
             }
 
             foreach (var path in audioSelectPaths)
             {
-                var startIndex = path.IndexOf(tag) + tag.Length;
+                var startIndex = path.LastIndexOf(tag, StringComparison.OrdinalIgnoreCase) + tag.Length;
                 var endIndex = path.IndexOf(".ogg");
 
                 var itemIndex = 0;
@@ -173,6 +174,7 @@ public class MusicDB : MonoBehaviour
                     itemIndex = int.Parse(value) - 1;
                 }
 
+                while (musicPacks.Length <= itemIndex) musicPacks = musicPacks.Append(new MusicBundle.MusicPack(videoUrl, audioPath)).ToArray();
                 musicPacks[itemIndex].audioUrl = path;
             }
 
@@ -221,7 +223,7 @@ public class MusicDB : MonoBehaviour
         {
             request.SendWebRequest();
             while (request.isDone == false) await Task.Yield();
-            if (request.result != UnityWebRequest.Result.ConnectionError)
+            if (request.result == UnityWebRequest.Result.Success)
             {
                 Texture2D texture = DownloadHandlerTexture.GetContent(request);
                 returnValue = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
@@ -255,12 +257,12 @@ public class MusicDB : MonoBehaviour
     private static async Task<AudioClip> LoadAudioHandler(string path)
     {
         AudioClip clip = null;
-        UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(path, AudioType.OGGVORBIS);
+        using UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(path, AudioType.OGGVORBIS);
         request.SendWebRequest();
 
         while (request.isDone == false) await Task.Yield();
 
-        if (request.result != UnityWebRequest.Result.ConnectionError)
+        if (request.result == UnityWebRequest.Result.Success)
         {
             clip = DownloadHandlerAudioClip.GetContent(request);
             clip.name = "Audio";

@@ -17,13 +17,13 @@ public static class Program
         {
             switch (args[i])
             {
-                case "--data":
+                case "--data" when i + 1 < args.Length:
                     data = args[++i];
                     break;
-                case "--scene":
+                case "--scene" when i + 1 < args.Length:
                     scene = args[++i];
                     break;
-                case "--cut":
+                case "--cut" when i + 4 < args.Length:
                     Scenes.cut = new[] { args[++i], args[++i], args[++i], args[++i] };
                     break;
                 default:

@@ -668,7 +668,7 @@ namespace UnityEngine
             {
                 button = (PointerEventData.InputButton)button,
                 position = position,
-                pointerPress = target,
+                pointerPress = Handler<IPointerDownHandler>(target) ?? Handler<IPointerClickHandler>(target),
             };
             data.pointerCurrentRaycast = new RaycastResult { gameObject = target };
             ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));
@@ -771,6 +771,14 @@ namespace UnityEngine
                 }
                 return;
             }
+        }
+
+        /// <summary>Unity 의 ExecuteEvents.GetEventHandler 처럼: go 부터 위로, 그 이벤트를 받는 첫 오브젝트.</summary>
+        private static GameObject Handler<T>(GameObject go)
+        {
+            for (Transform t = go.transform; t != null; t = t.parent)
+                if (t.gameObject.components.OfType<T>().Any(h => h is Behaviour b ? b.isActiveAndEnabled : true)) return t.gameObject;
+            return null;
         }
 
         /// <summary>활성인 텍스트 컴포넌트의 글과 그림을 한 줄씩 `경로: 글` 로 적는다.</summary>

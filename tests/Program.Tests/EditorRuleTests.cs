@@ -83,6 +83,19 @@ public class EditorRuleTests
     }
 
     [Fact]
+    public void OpenedNotesKeepTheirTimeOrderAcrossLanes()
+    {
+        NewData("Ine 1");
+        // 120 BPM 에서 1/64 마디(31.25ms) 앞의 3번 줄 노트가 0번 줄 노트보다 먼저다
+        var sheet = new MusicSheet(new MusicSheet.SheetData { fileName = "Ine 1 Angel", maker = "Tester", mode = MODE.Angel, level = 1 });
+        sheet.notes = new[] { Note(NOTE.Single, 0, 531.25, 531.25), Note(NOTE.Single, 3, 500, 500) };
+        sheet.Save("Ine 1");
+        Play("Editor", EditorTests.Open("Ine 1") + "hold LeftControl 0.1\nO\nwait 0.5\ntype inputField Ine 1 Angel\nReturn\nwait 0.5");
+
+        Assert.Equal(new[] { 500d, 531.25 }, EditGenerator.Instance.bundle.sheet.notes.Select(n => n.headMilliSec));
+    }
+
+    [Fact]
     public void ComboIsOneForASingleAndOneMoreForEachStartedSixteenthOfABarOfALong()
     {
         NewData();

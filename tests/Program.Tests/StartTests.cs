@@ -34,6 +34,21 @@ public class StartTests
     }
 
     [Fact]
+    public void HiddenSongFilesLoadWithTheirSongs()
+    {
+        using var game = songs.NewGame();
+        // 태그가 대문자인 숨겨진 곡, 둘째 번호만 있는 숨겨진 곡, 이름에 hidden 이 든 폴더 아래의 게임
+        File.Copy(Path.Combine(game.Music, "Ine 1", "Ine 1.ogg"), Path.Combine(game.Music, "Ine 1", "Ine 1_Hidden1.ogg"));
+        File.Copy(Path.Combine(game.Music, "Ine 2", "Ine 2.ogg"), Path.Combine(game.Music, "Ine 2", "Ine 2_hidden2.ogg"));
+        string data = Path.Combine(game.Folder, "hidden", "Data");
+        Directory.CreateDirectory(Path.GetDirectoryName(data));
+        Directory.Move(game.Data, data);
+        string output = game.Run("wait 6\nscreen", null, "--data", data);
+        Assert.DoesNotContain("Exception", output);
+        Assert.Contains("scene: Title", output);
+    }
+
+    [Fact]
     public void WithoutServerTheGameGoesOnWithItsSongs()
     {
         using var game = songs.NewGame(withServer: false);

@@ -88,7 +88,7 @@ public class Music : ScriptableObject
     {
         get
         {
-            return audio.timeSamples - (int)(startDelayTime * 44100f);
+            return audio.timeSamples - (int)(startDelayTime * frequency);
         }
     }
 
@@ -248,7 +248,7 @@ public class Music : ScriptableObject
 
     public void CalculateSize()
     {
-        Music.SCREEN_RATIO = (Screen.height / 1080);
+        Music.SCREEN_RATIO = (Screen.height / 1080f);
         Music.BEAT_HEIGHT = (float)(FIXED_BAR_HEIGHT * (60d / bpm * User.Instance.UserSpeed) / 4d);
         Music.BAR_HEIGHT = (Music.BEAT_HEIGHT * beatMeter);
     }

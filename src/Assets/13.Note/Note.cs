@@ -14,7 +14,7 @@ public class Note : MonoBehaviour, IComparable<Note>
     {
         get
         {
-            return noteIndex + data.index;
+            return noteIndex + data.index * 0.1;
         }
     }
 

@@ -216,6 +216,7 @@ public class NoteGenerator : Generator
                 int maxUp = Mathf.RoundToInt(this.hp * data.Value * 0.01f);
                 this.hp += maxUp;
                 this.maxHp += maxUp;
+                this.gearBack.UpdateHp(this.hp, this.maxHp);
                 this.cardActivator.ActivateCard(this.activeCards[CARD.Bmw2]);
                 break;
 

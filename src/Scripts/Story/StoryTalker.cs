@@ -110,6 +110,7 @@ public class StoryTalker : Singleton<StoryTalker>
             }
         }
 
+        isTalking = false;
         if (!isSkiped)
             onEndTalk?.Invoke();
     }

@@ -160,7 +160,7 @@ public class MusicPatchManager : MonoBehaviour
         // 네트워크를 이용해서 서버파일 가져오기.
         string serverDataText = string.Empty;
         {
-            UnityWebRequest request = UnityWebRequest.Get("https://patchserver.example/DALTENIA_PatchServer/raw/ServerFile/ServerVersion.txt");
+            using UnityWebRequest request = UnityWebRequest.Get("https://patchserver.example/DALTENIA_PatchServer/raw/ServerFile/ServerVersion.txt");
             request.SendWebRequest();
 
             // 종료될 때까지.
@@ -291,7 +291,7 @@ public class MusicPatchManager : MonoBehaviour
             yield break;
         }
 
-        UnityWebRequest request = UnityWebRequest.Get(string.
+        using UnityWebRequest request = UnityWebRequest.Get(string.
             Format(URL_FORMAT, patchBundles[index].bundleName));
         request.SendWebRequest();
 

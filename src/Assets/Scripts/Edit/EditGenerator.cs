@@ -274,6 +274,7 @@ public class EditGenerator : Generator
         foreach (Note note in noteList)
             Destroy(note.gameObject);
         noteList.Clear();
+        Singleton<EditInfoUI>.Instance.OnChangeNoteCount(0);
     }
 
     #region Note Maker

@@ -75,7 +75,7 @@ public class EditMusicInfo : Singleton<EditMusicInfo>
                 OnConfirm();
             }
 
-            if (Input.GetKeyDown(KeyCode.Escape))
+            if (Input.GetKeyDown(KeyCode.Escape) && !isCreateNew)
             {
                 OnCancel();
             }
@@ -128,6 +128,7 @@ public class EditMusicInfo : Singleton<EditMusicInfo>
         if (string.IsNullOrEmpty(artistText.text)) { Singleton<Popup>.Instance.Show("가수를 입력해주세요."); return; }
         if (string.IsNullOrEmpty(bpmText.text)) { Singleton<Popup>.Instance.Show("BPM을 입력해주세요."); return; }
         if (string.IsNullOrEmpty(versionText.text)) { Singleton<Popup>.Instance.Show("노래가 추가되는 버전을 입력해주세요."); return; }
+        if (string.IsNullOrEmpty(timeText.text)) { Singleton<Popup>.Instance.Show("시간을 입력해주세요."); return; }
         if (int.Parse(timeText.text) <= 0) { Singleton<Popup>.Instance.Show("시간은 0이하가 될 수 없습니다."); return; }
         if (int.Parse(bpmText.text) <= 0) { Singleton<Popup>.Instance.Show("BPM은 0이하가 될 수 없습니다."); return; }
 

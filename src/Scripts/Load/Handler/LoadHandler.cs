@@ -29,7 +29,7 @@ namespace DB.Handler
 					using (UnityWebRequest www = GetWebRequest())
 					{
 						yield return www.SendWebRequest();
-						if (www.result != UnityWebRequest.Result.ConnectionError)
+						if (www.result == UnityWebRequest.Result.Success)
 						{
 							onEndedLoad?.Invoke(GetFile(www));
 							m_IsSuccess = true;
@@ -62,7 +62,7 @@ namespace DB.Handler
 						using (UnityWebRequest www = GetWebRequest())
 						{
 							yield return www.SendWebRequest();
-							if (www.result != UnityWebRequest.Result.ConnectionError) results.Add(GetFile(www));
+							if (www.result == UnityWebRequest.Result.Success) results.Add(GetFile(www));
 						}
 					}
 					onEndedLoad?.Invoke(results.ToArray());

@@ -50,6 +50,7 @@ public class MainMusicLister : MusicSelectRoot
     private float pressDealy;
 
     private Coroutine coFadeOutBGM;
+    private float originVolumn;
 
     private Vector3 beforeLocal;
     private bool isChangedMusic;
@@ -511,7 +512,7 @@ public class MainMusicLister : MusicSelectRoot
 
     private IEnumerator FadeOutBGM()
     {
-        float originVolumn = previewAudio.volume;
+        if (coFadeOutBGM == null) originVolumn = previewAudio.volume;
         while (previewAudio.volume > 0f)
         {
             previewAudio.volume = Mathf.Clamp(previewAudio.volume - Time.deltaTime * 1.2f, 0f, originVolumn);

@@ -105,7 +105,7 @@ public class Popup : Singleton<Popup>, IPointerClickHandler
     /// <summary>버튼을 누르면 그 버튼을 고르고 Return 처럼 닫는다.</summary>
     public void OnPointerClick(PointerEventData eventData)
     {
-        int clicked = Array.FindIndex(buttonTexts, text => text.gameObject == eventData.pointerPress);
+        int clicked = Array.FindIndex(buttonTexts, text => text.gameObject == eventData.pointerCurrentRaycast.gameObject);
         if (clicked < 0 || clicked >= buttonCount) return;
         SelectButton(clicked);
         isClicked = true;

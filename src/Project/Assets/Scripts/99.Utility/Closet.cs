@@ -174,7 +174,7 @@ public class Closet : IBundle
     public void ChangeSkinForce(SE_HIT id)
     {
         if (!IsHaveItem(id)) return;
-        hitType = id;
+        hitType = equipHitType = id;
         Save();
     }
 
@@ -182,7 +182,7 @@ public class Closet : IBundle
     public void ChangeSkinForce(SKIN_MEMBER id)
     {
         if (!IsHaveItem(id)) return;
-        skinType = id;
+        skinType = equipSkinType = id;
         Save();
     }
 

@@ -100,7 +100,7 @@ public abstract class MusicBundle
         hiddenIndex = -1; // 히든곡 인덱스를 초기화합니다.
 
         // 히든곡 패키지가 비어있거나 스토리 모드 일때는 검사하지 않습니다.
-        if(hidden != null &&
+        if(hidden != null && hidden.Length > 0 &&
            User.Instance.isStoryMode == false &&
            BundlePackage.userRecord.IsPlayedMusic(rootFileName))
         {

@@ -152,7 +152,6 @@ public class MusicSheet
     /// <summary> 파일 저장 </summary>
     public void Save(string folder)
     {
-        IsChange = false;
         string path = Paths.GetMusicFilePath(folder, data.fileName, "txt");
         using(StreamWriter stw = new StreamWriter(path, false))
         {
@@ -160,6 +159,7 @@ public class MusicSheet
             sheetStr = CryptManager.Encrypt(sheetStr);
             stw.Write(sheetStr);
         }
+        IsChange = false;
     }
     /// <summary> 파일을 불러옵니다. </summary>
     /// <param name="folder"> 곡 폴더 경로 </param>
