@@ -139,7 +139,7 @@ public abstract class Generator : MonoBehaviour
     {
         if (!music.isSetMusic) return;
         int currentSample = music.currentSample;
-        transform.localPosition = Vector3.down * (float)(Music.FIXED_BEAT_HEIGHT * User.Instance.UserSpeed * (currentSample / 44100.0));
+        transform.localPosition = Vector3.down * (float)(Music.FIXED_BEAT_HEIGHT * User.Instance.UserSpeed * (currentSample / (double)music.frequency));
         beatManager.OnMove();
     }
 
