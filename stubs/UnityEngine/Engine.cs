@@ -754,22 +754,18 @@ namespace UnityEngine
 
         private static void ExecuteHierarchy<T>(GameObject go, Action<T> action)
         {
-            for (Transform t = go.transform; t != null; t = t.parent)
+            var handler = Handler<T>(go);
+            if (handler == null) return;
+            foreach (var h in Handlers<T>(handler))
             {
-                var handlers = t.gameObject.components.OfType<T>().Where(h => h is Behaviour b ? b.isActiveAndEnabled : true).ToArray();
-                if (handlers.Length == 0) continue;
-                foreach (var h in handlers)
+                try
                 {
-                    try
-                    {
-                        action(h);
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogException(e);
-                    }
+                    action(h);
                 }
-                return;
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
         }
 
@@ -777,9 +773,11 @@ namespace UnityEngine
         private static GameObject Handler<T>(GameObject go)
         {
             for (Transform t = go.transform; t != null; t = t.parent)
-                if (t.gameObject.components.OfType<T>().Any(h => h is Behaviour b ? b.isActiveAndEnabled : true)) return t.gameObject;
+                if (Handlers<T>(t.gameObject).Length > 0) return t.gameObject;
             return null;
         }
+
+        private static T[] Handlers<T>(GameObject go) => go.components.OfType<T>().Where(h => h is Behaviour b ? b.isActiveAndEnabled : true).ToArray();
 
         /// <summary>활성인 텍스트 컴포넌트의 글과 그림을 한 줄씩 `경로: 글` 로 적는다.</summary>
         private static void PrintScreen(TextWriter writer)
