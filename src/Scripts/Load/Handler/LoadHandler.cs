@@ -14,7 +14,7 @@ namespace DB.Handler
 
 		public IEnumerator Download(System.Action<object> onEndedLoad)
 		{
-			bool m_IsSuccess = false;
+			bool isSuccess = false;
 			IEnumerable<(string path, string extention)> files = Directory.GetFiles(Paths.GetMusicFolderPath(folder)).Select((path) =>
 			{
 				return (path, Path.GetExtension(path));
@@ -32,17 +32,17 @@ namespace DB.Handler
 						if (www.result == UnityWebRequest.Result.Success)
 						{
 							onEndedLoad?.Invoke(GetFile(www));
-							m_IsSuccess = true;
+							isSuccess = true;
 							break;
 						}
 					}
 				}
 			}
-			if (!m_IsSuccess) onEndedLoad?.Invoke(null);
+			if (!isSuccess) onEndedLoad?.Invoke(null);
 		}
 		public IEnumerator Downloads(System.Action<object[]> onEndedLoad)
 		{
-			bool m_IsSuccess = false;
+			bool isSuccess = false;
 			IEnumerable<(string path, string extention)> files = Directory.GetFiles(Paths.GetMusicFolderPath(folder))
 				.Select((path) =>
 				{
@@ -66,11 +66,11 @@ namespace DB.Handler
 						}
 					}
 					onEndedLoad?.Invoke(results.ToArray());
-					m_IsSuccess = true;
+					isSuccess = true;
 					break;
 				}
 			}
-			if (!m_IsSuccess) onEndedLoad?.Invoke(null);
+			if (!isSuccess) onEndedLoad?.Invoke(null);
 		}
 		protected LoadHandler(string folder) { this.folder = folder; }
 		protected abstract string[] GetExtention();
