@@ -79,12 +79,12 @@ public class EditDirectory : Singleton<EditDirectory>
                 break;
         }
 
-        foreach(var titleName1 in names)
+        foreach(var fileName in names)
         {
-            var temp = Instantiate(filePrefab, fileParent);
-            temp.gameObject.SetActive(true);
-            temp.Setup(titleName1, OnSelected);
-            fileList.Add(temp);
+            var file = Instantiate(filePrefab, fileParent);
+            file.gameObject.SetActive(true);
+            file.Setup(fileName, OnSelected);
+            fileList.Add(file);
         }
 
         inputField.text = fieldName;
