@@ -184,7 +184,7 @@ namespace Lordetra.UserRecord
 			ratePoint = 0;
 			scorePoint = 0d;
 			double PER_NOTE_SCORE = MAX_NOTE <= 0 ? 0d : MAX_SCORE / MAX_NOTE;
-			JUDGE_PER_SCORE = new double[5];
+			JUDGE_PER_SCORE = new double[(int)JUDGE.Count];
 			for (int i = 0; i < JUDGE_PER_SCORE.Length; i++)
 			{
 				JUDGE_PER_SCORE[i] = PER_NOTE_SCORE * (JUDGE_PER_RATE[i] * 0.1f);
@@ -225,7 +225,7 @@ namespace Lordetra.UserRecord
 			{
 				endHitCount++;
 				ratePoint += JUDGE_PER_RATE[(int)endJudge];
-				float NOW_MAX_RATE = endHitCount * JUDGE_PER_RATE[0];
+				float NOW_MAX_RATE = endHitCount * JUDGE_PER_RATE[(int)JUDGE.Perfect];
 				noteScore.rate = Mathf.RoundToInt(ratePoint / NOW_MAX_RATE * 10000f) * 0.01f;
 
 				scorePoint += JUDGE_PER_SCORE[(int)endJudge];
