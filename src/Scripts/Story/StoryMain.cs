@@ -178,7 +178,6 @@ public class StoryMain : MusicSelectRoot
         OnSetupMember();
         OnSetupPreview();
 
-        var state = BundlePackage.storyBundle.value.musicState;
         BundlePackage.storyBundle.value.musicState = MUSIC_STATE.Challenge;
         BundlePackage.storyBundle.SaveStory();
 
