@@ -126,7 +126,7 @@ public class Music : ScriptableObject
             this.audio.clip = bundle.audioClip;
         }
 
-        this.bpm = (int)bundle.info.bpm;
+        this.bpm = bundle.info.bpm;
         this.keyCount = (int)sheet.key + 4;
         this.beatMeter = (int)bundle.info.beatMeter + 3;
         this.maxTime = bundle.audioClip.length;
