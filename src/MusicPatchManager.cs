@@ -220,12 +220,11 @@ public class MusicPatchManager : MonoBehaviour
             if (drive.Name == root)
             {
                 ulong freeSize = (ulong)drive.AvailableFreeSpace;
-                ulong maxSize = needSize;
 
-                if (freeSize < maxSize)
+                if (freeSize < needSize)
                 {
                     errorMessage = string.Format("패치 파일 내려받기 실패.\n {0}드라이브의 용량이 부족합니다.\n필요 용량:{1} 남은 용량:{2}",
-                        root[0], ToSize(maxSize), ToSize(freeSize));
+                        root[0], ToSize(needSize), ToSize(freeSize));
 
                     isStopForce = true;
                 }
@@ -477,11 +476,11 @@ public class MusicPatchManager : MonoBehaviour
     }
     private string ToSize(ulong value, float ratio = 1)
     {
-        float v = (float)value / BYTE_TO_MB * ratio;
-        if (v < 1024)
-            return string.Format("{0:0.0}MB", v);
+        float megaBytes = (float)value / BYTE_TO_MB * ratio;
+        if (megaBytes < 1024)
+            return string.Format("{0:0.0}MB", megaBytes);
         else
-            return string.Format("{0:0.00}GB", v / 1024);
+            return string.Format("{0:0.00}GB", megaBytes / 1024);
     }
     private string ConvertZipPath(string bundleName) {
         return string.Format(ZIP_PATH_FORMAT, bundleName);
@@ -519,7 +518,7 @@ public class MusicPatchManager : MonoBehaviour
             sizeText.text = string.Empty;
         else
             sizeText.text = string.Format("{0} / {1}",
-            ToSize((ulong)totalSize, ratio), ToSize((ulong)totalSize));
+            ToSize(totalSize, ratio), ToSize(totalSize));
 
         // patchURL에 무엇이 있다면, 업데이트 페이지가 열립니다.
         if (Input.GetKeyDown(KeyCode.Tab) && !string.IsNullOrEmpty(serverData.patchUrl))
