@@ -34,9 +34,9 @@ public class ResultCommant : MonoBehaviour
         panel.SetActive(true);
         anim.Play();
 
-        int irn = (int)rank;
-        angleImage.sprite = angelSprites[irn / 2];
-        voiceAudio.clip = BundlePackage.resourceBundle.GetVoice("a0" + (irn + 1));
+        int rankIndex = (int)rank;
+        angleImage.sprite = angelSprites[rankIndex / 2];
+        voiceAudio.clip = BundlePackage.resourceBundle.GetVoice("a0" + (rankIndex + 1));
         voiceAudio.Play();
     }
 
