@@ -37,8 +37,8 @@ public class ClosetManager : MenuWindow
         {
             Destroy(pivotBasement.GetChild(0).gameObject);
             Destroy(pivotBase.GetChild(0).gameObject);
-            basements = new GameObject[8];
-            bases = new GameObject[8];
+            basements = new GameObject[(int)SKIN_MEMBER.COUNT];
+            bases = new GameObject[(int)SKIN_MEMBER.COUNT];
             for (var skin = SKIN_MEMBER.DEFAULT; skin < SKIN_MEMBER.COUNT; skin++)
             {
                 var gb = Instantiate(BundlePackage.resourceBundle.GetGearBundle(skin).gearBasement, pivotBasement);
@@ -81,9 +81,9 @@ public class ClosetManager : MenuWindow
         previewJudgeBar.sprite = BundlePackage.closet.isCircleNote ? bundle.judgeBarCircle : bundle.judgeBarNormal;
         var rect = previewJudgeBar.GetComponent<RectTransform>();
         rect.sizeDelta = new Vector2(rect.sizeDelta.x, BundlePackage.closet.isCircleNote ? 100 : 150);
-        foreach (var l in preivewLines)
+        foreach (var line in preivewLines)
         {
-            l.sprite = bundle.previewLine;
+            line.sprite = bundle.previewLine;
         }
         for (int i = 0; i < previewNotes.Length; i++)
         {
