@@ -174,30 +174,30 @@ public class ClosetGearManager : UIButton
     {
         if (!current.Rect.IsInside(myRect))
         {
-            var find = buttons.Where(b => b.Rect.IsInside(myRect));
-            var first = Array.IndexOf(buttons, find.First());
-            var last = Array.IndexOf(buttons, find.Last());
-            var cur = Array.IndexOf(buttons, current);
-            var sum = 0;
-            if (cur < first)
+            var visible = buttons.Where(b => b.Rect.IsInside(myRect));
+            var first = Array.IndexOf(buttons, visible.First());
+            var last = Array.IndexOf(buttons, visible.Last());
+            var currentIndex = Array.IndexOf(buttons, current);
+            var shift = 0;
+            if (currentIndex < first)
             {
-                sum = cur - first;
+                shift = currentIndex - first;
             }
             else
             {
-                sum = cur - last;
+                shift = currentIndex - last;
             }
             var offset = current.Rect.sizeDelta.x + iconGroup.spacing;
             var pos = iconRect.localPosition;
-            pos.x += -offset * sum;
+            pos.x += -offset * shift;
             iconRect.localPosition = pos;
         }
     }
     private void UpdateArrow()
     {
-        var find = buttons.Where(b => b.Rect.IsInside(myRect));
-        var first = Array.IndexOf(buttons, find.First());
-        var last = Array.IndexOf(buttons, find.Last());
+        var visible = buttons.Where(b => b.Rect.IsInside(myRect));
+        var first = Array.IndexOf(buttons, visible.First());
+        var last = Array.IndexOf(buttons, visible.Last());
 
         leftArrow.enabled = first > 0;
         rightArrow.enabled = last < buttons.Length - 1;
