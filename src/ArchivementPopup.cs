@@ -35,14 +35,14 @@ public class ArchivementPopup : Singleton<ArchivementPopup>
 
 	public void ShowPopup(ArchiveData bundle)
 	{
-		ShowBundle temp;
+		ShowBundle showBundle;
 
-		temp.icon = bundle.icon;
-		temp.rankFrame = bundle.rankFrame;
-		temp.title = bundle.title;
-		temp.description = bundle.ClearDescription;
+		showBundle.icon = bundle.icon;
+		showBundle.rankFrame = bundle.rankFrame;
+		showBundle.title = bundle.title;
+		showBundle.description = bundle.ClearDescription;
 
-		bundles.Enqueue(temp);
+		bundles.Enqueue(showBundle);
 		if (coUpdate == null)
 		{
 			Debug.Log("Start Popup");
