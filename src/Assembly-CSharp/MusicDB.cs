@@ -136,10 +136,10 @@ public class MusicDB : MonoBehaviour
             var videoSelectPaths = paths.Where(path => Path.GetFileName(path).ToLower().Contains("hidden") && Path.GetExtension(path) == ".mp4").OrderBy(path => path);
             var audioSelectPaths = paths.Where(path => Path.GetFileName(path).ToLower().Contains("hidden") && Path.GetExtension(path) == ".ogg").OrderBy(path => path);
 
-            var scrollCount = videoSelectPaths?.Count() ?? 0;
+            var videoSelectCount = videoSelectPaths?.Count() ?? 0;
             var audioSelectCount = audioSelectPaths?.Count() ?? 0;
 
-            var musicPacks = new MusicBundle.MusicPack[scrollCount > audioSelectCount ? scrollCount : audioSelectCount];
+            var musicPacks = new MusicBundle.MusicPack[videoSelectCount > audioSelectCount ? videoSelectCount : audioSelectCount];
             for (int i = 0; i < musicPacks.Length; i++)
             {
                 musicPacks[i] = new MusicBundle.MusicPack(videoUrl, audioPath);

@@ -61,11 +61,11 @@ public class ResourceBundle : ScriptableObject
             return null;
         }
 
-        foreach (var characters in characters)
+        foreach (var character in characters)
         {
-            if (characters.name == name)
+            if (character.name == name)
             {
-                return characters;
+                return character;
             }
         }
 
@@ -106,11 +106,11 @@ public class ResourceBundle : ScriptableObject
             return null;
         }
 
-        foreach (var cardSprite in archiveSprites)
+        foreach (var archiveSprite in archiveSprites)
         {
-            if (cardSprite.name == name)
+            if (archiveSprite.name == name)
             {
-                return cardSprite;
+                return archiveSprite;
             }
         }
 
@@ -221,8 +221,8 @@ public class ResourceBundle : ScriptableObject
 
     public Card[] GetCardGacha()
     {
-        var haveCards = BundlePackage.storyBundle.value;
-        var maxLevelCardIds = haveCards.haveCards.Where(c => c.isMaxLevel).Select(c => c.id);
+        var save = BundlePackage.storyBundle.value;
+        var maxLevelCardIds = save.haveCards.Where(c => c.isMaxLevel).Select(c => c.id);
         var list = new List<Card>();
 
         foreach (var storyCard in storyCardList)
@@ -230,7 +230,7 @@ public class ResourceBundle : ScriptableObject
             if (!maxLevelCardIds.Contains(storyCard.id))
             {
                 var copyCard = storyCard.GetCopy();
-                var haveCardSelect = haveCards.haveCards.Where(c => c.id == copyCard.id);
+                var haveCardSelect = save.haveCards.Where(c => c.id == copyCard.id);
 
                 if (haveCardSelect.Count() > 0)
                 {
@@ -243,7 +243,7 @@ public class ResourceBundle : ScriptableObject
 
                 if (!(copyCard.id == CARD.Wakcho && BundlePackage.storyBundle.IsExistCard(CARD.Wakcho)))
                 {
-                    if (!(copyCard.id == CARD.Water && haveCards.hp >= haveCards.maxHp))
+                    if (!(copyCard.id == CARD.Water && save.hp >= save.maxHp))
                     {
                         list.Add(copyCard);
                     }
@@ -254,7 +254,7 @@ public class ResourceBundle : ScriptableObject
         var cards = new Card[3];
         for (int i = 0; i < cards.Length; i++)
         {
-            float random = list.Select(q => q.weight).Sum() * UnityEngine.Random.value;
+            float random = list.Select(c => c.weight).Sum() * UnityEngine.Random.value;
             float total = 0;
 
             for (int j = 0; j < list.Count; j++)
@@ -263,8 +263,7 @@ public class ResourceBundle : ScriptableObject
 
                 if (random <= total)
                 {
-                    var card = list[j];
-                    cards[i] = card;
+                    cards[i] = list[j];
                     list.RemoveAt(j);
                     break;
                 }
