@@ -81,9 +81,9 @@ public class Setting : ScriptableObject
 
                 instance.DisplayMode = (DISPLAY_MODE)PlayerPrefs.GetInt(KEY_DISPLAY_MODE, 0);
 
-                var resoll = Screen.resolutions.Distinct().Reverse().ToArray();
+                var screenResolutions = Screen.resolutions.Distinct().Reverse().ToArray();
                 var collectRes = new System.Collections.Generic.List<Resolution>();
-                foreach (var res in resoll)
+                foreach (var res in screenResolutions)
                 {
                     var w = res.width;
                     var h = res.height;
