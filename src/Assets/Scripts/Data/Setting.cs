@@ -23,34 +23,34 @@ public class Setting : ScriptableObject
                 instance.noteKey4[0] = new InputKey
                 {
                     main = new InputKey.Group((KeyCode)PlayerPrefs.GetInt(KEY_INPUT_MAIN_4_0, (int)KeyCode.D), KEY_INPUT_MAIN_4_0),
-                    sub = new InputKey.Group((KeyCode)0, string.Empty)
+                    sub = new InputKey.Group(KeyCode.None, string.Empty)
                 };
                 instance.noteKey4[1] = new InputKey
                 {
                     main = new InputKey.Group((KeyCode)PlayerPrefs.GetInt(KEY_INPUT_MAIN_4_1, (int)KeyCode.F), KEY_INPUT_MAIN_4_1),
-                    sub = new InputKey.Group((KeyCode)0, string.Empty)
+                    sub = new InputKey.Group(KeyCode.None, string.Empty)
                 };
                 instance.noteKey4[2] = new InputKey
                 {
                     main = new InputKey.Group((KeyCode)PlayerPrefs.GetInt(KEY_INPUT_MAIN_4_2, (int)KeyCode.J), KEY_INPUT_MAIN_4_2),
-                    sub = new InputKey.Group((KeyCode)0, string.Empty)
+                    sub = new InputKey.Group(KeyCode.None, string.Empty)
                 };
                 instance.noteKey4[3] = new InputKey
                 {
                     main = new InputKey.Group((KeyCode)PlayerPrefs.GetInt(KEY_INPUT_MAIN_4_3, (int)KeyCode.K), KEY_INPUT_MAIN_4_3),
-                    sub = new InputKey.Group((KeyCode)0, string.Empty)
+                    sub = new InputKey.Group(KeyCode.None, string.Empty)
                 };
 
 
                 instance.noteKey5[0] = new InputKey
                 {
                     main = new InputKey.Group((KeyCode)PlayerPrefs.GetInt(KEY_INPUT_MAIN_5_0, (int)KeyCode.S), KEY_INPUT_MAIN_5_0),
-                    sub = new InputKey.Group((KeyCode)0, string.Empty)
+                    sub = new InputKey.Group(KeyCode.None, string.Empty)
                 };
                 instance.noteKey5[1] = new InputKey
                 {
                     main = new InputKey.Group((KeyCode)PlayerPrefs.GetInt(KEY_INPUT_MAIN_5_1, (int)KeyCode.D), KEY_INPUT_MAIN_5_1),
-                    sub = new InputKey.Group((KeyCode)0, string.Empty)
+                    sub = new InputKey.Group(KeyCode.None, string.Empty)
                 };
                 instance.noteKey5[2] = new InputKey
                 {
@@ -60,12 +60,12 @@ public class Setting : ScriptableObject
                 instance.noteKey5[3] = new InputKey
                 {
                     main = new InputKey.Group((KeyCode)PlayerPrefs.GetInt(KEY_INPUT_MAIN_5_3, (int)KeyCode.K), KEY_INPUT_MAIN_5_3),
-                    sub = new InputKey.Group((KeyCode)0, string.Empty)
+                    sub = new InputKey.Group(KeyCode.None, string.Empty)
                 };
                 instance.noteKey5[4] = new InputKey
                 {
                     main = new InputKey.Group((KeyCode)PlayerPrefs.GetInt(KEY_INPUT_MAIN_5_4, (int)KeyCode.L), KEY_INPUT_MAIN_5_4),
-                    sub = new InputKey.Group((KeyCode)0, string.Empty)
+                    sub = new InputKey.Group(KeyCode.None, string.Empty)
                 };
 
                 instance.mixer = Resources.Load<AudioMixer>("Mixer");
@@ -402,7 +402,7 @@ public class Setting : ScriptableObject
                 break;
         }
         if (keyList == null)
-            return 0;
+            return KeyCode.None;
 
         if (!isMain)
             return keyList[index].sub.key;
