@@ -199,8 +199,8 @@ public class EditGenerator : Generator
     public void EraseNote(Note note)
     {
         noteList.Remove(note);
-        bundle.sheet.notes = noteList.Select(a => a.data).ToArray();
-        Singleton<EditInfoUI>.Instance.OnChangeNoteCount(bundle.sheet.notes.Select(b => b.ComboCount()).Sum());
+        bundle.sheet.notes = noteList.Select(item => item.data).ToArray();
+        Singleton<EditInfoUI>.Instance.OnChangeNoteCount(bundle.sheet.notes.Select(data => data.ComboCount()).Sum());
     }
 
     protected override void ChangeSpeed()
