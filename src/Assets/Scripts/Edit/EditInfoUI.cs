@@ -149,8 +149,7 @@ public class EditInfoUI : Singleton<EditInfoUI>
     }
     public void OnChangeMode()
     {
-        MODE value = (MODE)modeDrop.value;
-        EditGenerator.Instance.bundle.sheet.mode = value;
+        EditGenerator.Instance.bundle.sheet.mode = (MODE)modeDrop.value;
     }
     public void OnChangeLevel()
     {
