@@ -35,7 +35,7 @@ public class EditMusicInfo : Singleton<EditMusicInfo>
 
         musicCategoryDropdown.ClearOptions();
         musicCategoryDropdown.AddOptions(
-            Enumerable.Range(0, 11)
+            Enumerable.Range(0, (int)MUSIC_CATEGORY.Count)
             .Select(c => ((MUSIC_CATEGORY)c).ToKorea()).ToList());
 
         storyCategoryDropdown.ClearOptions();
