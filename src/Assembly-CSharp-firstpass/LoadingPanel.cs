@@ -49,7 +49,7 @@ public class LoadingPanel : MonoBehaviour
         // 레벨바 셋팅
         levelPanel.Setup(currentBundle.sheet.level);
 
-        int index = (int)User.Instance.selectedBundle.sheet.mode + ((BundlePackage.closet.gameMode == GAMEMODE.PLUS)? 4 : 0);
+        int index = (int)User.Instance.selectedBundle.sheet.mode + ((BundlePackage.closet.gameMode == GAMEMODE.PLUS)? (int)MODE.Count : 0);
         for (int i = 0; i < modePanels.Length; i++)
         {
             modePanels[i].SetActive(i == index);

@@ -25,7 +25,7 @@ public class ResultMusicInfo : MonoBehaviour
         equipMarkImage.gameObject.SetActive(BundlePackage.closet.IsEquipMode(User.Instance.selectedBundle.sheet.mode));
         panel.SetActive(true);
 
-        int index = (int)bundle.sheet.mode + (BundlePackage.closet.gameMode == GAMEMODE.PLUS ? 4 : 0);
+        int index = (int)bundle.sheet.mode + (BundlePackage.closet.gameMode == GAMEMODE.PLUS ? (int)MODE.Count : 0);
 
         for (int i = 0; i < modePanels.Length; i++)
             modePanels[i].SetActive(i == index);
