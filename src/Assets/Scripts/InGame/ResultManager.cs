@@ -46,18 +46,18 @@ public class ResultManager : MonoBehaviour
     private IEnumerator IEResultProcess()
     {
         WaitForSeconds flipSecond = new WaitForSeconds(0.1f);
-        WaitForSeconds halfSecond = new WaitForSeconds(0.35f);
-        WaitForSeconds oneSecond = new WaitForSeconds(0.75f);
+        WaitForSeconds shortWait = new WaitForSeconds(0.35f);
+        WaitForSeconds longWait = new WaitForSeconds(0.75f);
 
-        yield return oneSecond;
+        yield return longWait;
 
         Singleton<Fader>.Instance.FadeIn();
 
-        yield return halfSecond;
+        yield return shortWait;
 
         resultMusicInfo.Setup(User.Instance.selectedBundle);
 
-        yield return halfSecond;
+        yield return shortWait;
 
         ScoreBase beforeScore = BundlePackage.userRecord.GetHighScore(User.Instance.selectedBundle, BundlePackage.closet.isPlusMode).oldScore;
         if (beforeScore == null)
@@ -103,7 +103,7 @@ public class ResultManager : MonoBehaviour
         scores[6].ShowIncrese(Compare(sub.noteScore.miss), Mathf.Abs(sub.noteScore.miss).ToString("#,##0"), true);
         scores[7].ShowIncrese(Compare(sub.noteScore.rate), Mathf.Abs(sub.noteScore.rate).ToString("F2") + "%");
 
-        yield return halfSecond;
+        yield return shortWait;
 
         if (HighScoreData.isNewScore)
         {
@@ -111,11 +111,11 @@ public class ResultManager : MonoBehaviour
             scores[8].ShowNew();
         }
 
-        yield return halfSecond;
+        yield return shortWait;
 
         rank.Show(currentScore.rank);
 
-        yield return halfSecond;
+        yield return shortWait;
 
         BundlePackage.archivement.OnCheck(ARCHIVEMENT.RankCollector, true);
         BundlePackage.archivement.OnCheck(ARCHIVEMENT.PerfectPlay, true);
@@ -124,7 +124,7 @@ public class ResultManager : MonoBehaviour
 
         commant.Show(currentScore.rank);
 
-        yield return halfSecond;
+        yield return shortWait;
 
         BundlePackage.archivement.OnCheck(ARCHIVEMENT.PointRich, true);
 
