@@ -21,8 +21,8 @@ public class StageFlower : MonoBehaviour
 
     public IEnumerator StartFlow()
     {
-        float current = Mathf.Clamp((bundle.stageIndex - 1) / 3.0f, 0, 1);   // 최초는 (수정완료) 스토리 모드용
-        float destination = Mathf.Clamp((bundle.stageIndex / 3.0f), 0, 1);     // 최초는 (수정완료) 스토리 모드용
+        float current = Mathf.Clamp((bundle.stageIndex - 1) / 3.0f, 0, 1);   // 최초는 스토리 모드용
+        float destination = Mathf.Clamp((bundle.stageIndex / 3.0f), 0, 1);     // 최초는 스토리 모드용
 
         backLine.fillAmount = current;
 
