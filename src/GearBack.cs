@@ -35,8 +35,8 @@ public class GearBack : Singleton<GearBack>
         breakEffect.SetActive(false);
 
         bool isCircleNote = BundlePackage.closet.isCircleNote;
-        GearBundle geatBundle = BundlePackage.resourceBundle.GetGearBundle(BundlePackage.closet.skinType);
-        judgeBar.sprite = isCircleNote ? geatBundle.judgeBarCircle : geatBundle.judgeBarNormal;
+        GearBundle gearBundle = BundlePackage.resourceBundle.GetGearBundle(BundlePackage.closet.skinType);
+        judgeBar.sprite = isCircleNote ? gearBundle.judgeBarCircle : gearBundle.judgeBarNormal;
         RectTransform judgeRect = judgeBar.GetComponent<RectTransform>();
         judgeRect.sizeDelta = new Vector2(judgeRect.sizeDelta.x, isCircleNote ? 100 : 150);
     }
