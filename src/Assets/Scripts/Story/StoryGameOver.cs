@@ -25,7 +25,7 @@ public class StoryGameOver : GameOver
 
     private IEnumerator IEStoryDefeat()
     {
-        bool isStoyOver = false;
+        bool isStoryOver = false;
         storyBundle.value.life--;
         storyBundle.value.isBeforeFail = true;
         storyBundle.value.musicState = MUSIC_STATE.Fail;
@@ -41,7 +41,7 @@ public class StoryGameOver : GameOver
                 storyBundle.value.hp = storyBundle.value.maxHp;
             }
 
-            isStoyOver = true;
+            isStoryOver = true;
             storyBundle.SaveStory();
         }
 
@@ -60,7 +60,7 @@ public class StoryGameOver : GameOver
         Destroy(talker.gameObject);
         yield return new WaitForSeconds(0.5f);
 
-        if (isStoyOver)
+        if (isStoryOver)
         {
             storyOverPanel.SetActive(true);
         }
