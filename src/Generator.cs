@@ -81,13 +81,13 @@ public abstract class Generator : MonoBehaviour
         noteList.Clear();
 
         int[] mapIndex = new int[] { 0, 1, 2, 3 };
-        PATTERN pettern = BundlePackage.closet.pattern;
+        PATTERN pattern = BundlePackage.closet.pattern;
         if (user.selectedBundle != null && (BundlePackage.userRecord.IsPlayedMusic(user.selectedBundle.rootFileName) == false))
         {
-            pettern = PATTERN.OFF;
+            pattern = PATTERN.OFF;
         }
 
-        switch (pettern)
+        switch (pattern)
         {
             case PATTERN.MIRROR:
                 mapIndex = new int[] { 3, 2, 1, 0 };
