@@ -30,10 +30,10 @@ public class BeatBarManager : MonoBehaviour
 
     private void CreateBeat()
     {
-        var _beat = Instantiate(beatPrefab, beatParent);
-        _beat.Init();
+        var beat = Instantiate(beatPrefab, beatParent);
+        beat.Init();
 
-        storage.Enqueue(_beat);
+        storage.Enqueue(beat);
     }
 
     private BeatBar GetBeat()
@@ -63,17 +63,17 @@ public class BeatBarManager : MonoBehaviour
 
         for (int i = 0; i < max; i++)
         {
-            var _beat = GetBeat();
+            var beat = GetBeat();
             int index = min + i;
 
-            _beat.index = index;
+            beat.index = index;
 
-            _beat.rect.localPosition = new Vector3(0f, index * cellSize, 0f);
-            _beat.rect.sizeDelta = new Vector2(_beat.rect.sizeDelta.x, cellSize);
+            beat.rect.localPosition = new Vector3(0f, index * cellSize, 0f);
+            beat.rect.sizeDelta = new Vector2(beat.rect.sizeDelta.x, cellSize);
 
-            _beat.UpdateBeat();
+            beat.UpdateBeat();
 
-            showing.AddBack(_beat);
+            showing.AddBack(beat);
         }
     }
 
@@ -98,9 +98,9 @@ public class BeatBarManager : MonoBehaviour
             }
             else
             {
-                int _min = Mathf.FloorToInt((-moveRect.localPosition.y + heightOffset + (plus ? 0f : viewSize)) / cellSize);
-                head.rect.localPosition = Vector3.up * (_min * cellSize);
-                head.index = _min;
+                int index = Mathf.FloorToInt((-moveRect.localPosition.y + heightOffset + (plus ? 0f : viewSize)) / cellSize);
+                head.rect.localPosition = Vector3.up * (index * cellSize);
+                head.index = index;
             }
 
             head.UpdateBeat();
