@@ -31,8 +31,8 @@ public class GearEffecter : Singleton<GearEffecter>
     private void Start()
     {
         MusicBundle bundle = User.Instance.selectedBundle;
-        string speed = bundle.sheet.mode + (BundlePackage.closet.gameMode == GAMEMODE.PLUS ? "+" : string.Empty);
-        musicNameText.text = bundle.info.title + " (" + speed + ")";
+        string modeName = bundle.sheet.mode + (BundlePackage.closet.gameMode == GAMEMODE.PLUS ? "+" : string.Empty);
+        musicNameText.text = bundle.info.title + " (" + modeName + ")";
         musicNameBlind.sizeDelta = new Vector2(musicNameText.preferredWidth + 30, musicNameBlind.sizeDelta.y);
 
         fullComboAnim.gameObject.SetActive(false);
