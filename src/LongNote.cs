@@ -33,9 +33,9 @@ public class LongNote : Note
     {
         base.UpdatePosition();
 
-        float my = this.transform.localPosition.y;
+        float head = this.transform.localPosition.y;
         float tail = Music.Instance.MilliSecToHeight(data.tailMilliSec);
-        rectTransform.sizeDelta = new Vector2(rectTransform.sizeDelta.x, (tail - my));
+        rectTransform.sizeDelta = new Vector2(rectTransform.sizeDelta.x, (tail - head));
     }
 
     public override void HitSuccess()
