@@ -68,9 +68,9 @@ public class StoryGenerator : NoteGenerator
 
             bool haveLordetraCho = BundlePackage.storyBundle.GetHaveCard(CARD.Wakcho) != null;
 
-            foreach (var m in bosses)
+            foreach (var boss in bosses)
             {
-                switch (m)
+                switch (boss)
                 {
                     case STORY_CATEGORY.JINGBURGER:
                         startDelayTime += haveLordetraCho ? 1 : 4;
@@ -158,21 +158,21 @@ public class StoryGenerator : NoteGenerator
             randomSample.Shuffle(50);
         }
 
-        foreach (var b in bosses)
+        foreach (var boss in bosses)
         {
-            switch (b)
+            switch (boss)
             {
                 case STORY_CATEGORY.INE:
                 case STORY_CATEGORY.JINGBURGER:
                 case STORY_CATEGORY.GOSEGU:
                 case STORY_CATEGORY.VIICHAN:
-                    yield return StartCoroutine(ActiveBoss(b));
+                    yield return StartCoroutine(ActiveBoss(boss));
                     break;
                 case STORY_CATEGORY.LILPA:
                 case STORY_CATEGORY.JURURU:
                     for (int i = 0; i < 2; i++)
                     {
-                        bossActiveSample.Add(new BossActiveSample(b, randomSample[0]));
+                        bossActiveSample.Add(new BossActiveSample(boss, randomSample[0]));
                         randomSample.RemoveAt(0);
                     }
                     break;
@@ -191,7 +191,7 @@ public class StoryGenerator : NoteGenerator
 
         if (bossActiveSample.Count > 0)
         {
-            bossActiveSample = bossActiveSample.OrderBy(b => b.activeSample).ToList();
+            bossActiveSample = bossActiveSample.OrderBy(sample => sample.activeSample).ToList();
         }
     }
 
@@ -222,8 +222,8 @@ public class StoryGenerator : NoteGenerator
                 cardActivator.ActivateCard(activeCards[id]);
                 break;
             case CARD.Snail:
-                var hp = Mathf.RoundToInt(maxHp * (card.Value * 0.01f));
-                this.hp = Mathf.Clamp(this.hp + hp, 0, maxHp);
+                var recoverHp = Mathf.RoundToInt(maxHp * (card.Value * 0.01f));
+                this.hp = Mathf.Clamp(this.hp + recoverHp, 0, maxHp);
                 gearBack.UpdateHp(this.hp, maxHp);
                 cardActivator.ActivateCard(activeCards[id]);
                 cardSe.PlaySE("Recovery");
