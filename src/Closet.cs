@@ -336,26 +336,26 @@ public class Closet : IBundle
     /// <summary> 옷장 옵션에 대입되는 값을 출력 하기 위한 메서드 </summary>
     public string GetClosetContent(CLOSET_OPTION type, out bool isLeft, out bool isRight)
     {
-        string t = string.Empty;
+        string content = string.Empty;
         switch (type)
         {
             case CLOSET_OPTION.MODE:
-                t = new string[]{"일반", "플러스", "오토" }[(int)gameMode];
+                content = new string[]{"일반", "플러스", "오토" }[(int)gameMode];
                 isLeft = (int)gameMode > 0;
                 isRight = (int)gameMode < 2;
                 break;
             case CLOSET_OPTION.PATTERN:
-                t = new string[] { "OFF", "미러", "랜덤" }[(int)pattern];
+                content = new string[] { "OFF", "미러", "랜덤" }[(int)pattern];
                 isLeft = (int)pattern > 0;
                 isRight = (int)pattern < 2;
                 break;
             case CLOSET_OPTION.RATE:
-                t = isShowRate ? "출력" : "미출력";
+                content = isShowRate ? "출력" : "미출력";
                 isLeft = isShowRate;
                 isRight = !isShowRate;
                 break;
             case CLOSET_OPTION.CIRCLE_NOTE:
-                t = isCircleNote ? "ON" : "OFF";
+                content = isCircleNote ? "ON" : "OFF";
                 isLeft = isCircleNote;
                 isRight = !isCircleNote;
                 break;
@@ -364,7 +364,7 @@ public class Closet : IBundle
                 isRight = false;
                 break;
         }
-        return t;
+        return content;
     }
 
     /// <summary> 카드를 장착시키기 위한 메서드 </summary>
