@@ -89,8 +89,8 @@ public class Closet : IBundle
         randomLevelMin = copy.randomLevelMin;
         randomLevelMax = copy.randomLevelMax;
         equipCard = new List<HaveCard>(copy.equipCard);
-        isApplyCardModes = new bool[4];
-        for (MODE i = MODE.Messi; (int)i < 4; i++)
+        isApplyCardModes = new bool[(int)MODE.Count];
+        for (MODE i = MODE.Messi; i < MODE.Count; i++)
             isApplyCardModes[(int)i] = copy.isApplyCardModes[(int)i];
 
         lordetraItemList     = new List<string>();
@@ -112,9 +112,9 @@ public class Closet : IBundle
         randomLevelMin      = 1;
         randomLevelMax      = 15;
         equipCard           = new List<HaveCard>();
-        isApplyCardModes    = new bool[4];
+        isApplyCardModes    = new bool[(int)MODE.Count];
 
-        for (MODE i = MODE.Messi; (int)i < 4; i++)
+        for (MODE i = MODE.Messi; i < MODE.Count; i++)
             isApplyCardModes[(int)i] = false;
 
         lordetraItemList         = new List<string>();
