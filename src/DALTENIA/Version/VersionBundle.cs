@@ -165,7 +165,7 @@ namespace DALTENIA.Version
 			{
 				using (StreamWriter sr = new StreamWriter(flagPath))
 				{
-					sr.Write((int)0);
+					sr.Write(0);
 				}
 				return true;
 			}
