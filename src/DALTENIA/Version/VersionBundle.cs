@@ -163,9 +163,9 @@ namespace DALTENIA.Version
 
 			if (server.versionClient > client.versionClient)
 			{
-				using (StreamWriter sr = new StreamWriter(flagPath))
+				using (StreamWriter sw = new StreamWriter(flagPath))
 				{
-					sr.Write(0);
+					sw.Write(0);
 				}
 				return true;
 			}
@@ -218,10 +218,10 @@ namespace DALTENIA.Version
 
 		private void Save()
 		{
-			using (StreamWriter sr = new StreamWriter(clientFilePath))
+			using (StreamWriter sw = new StreamWriter(clientFilePath))
 			{
 				var data = JsonUtility.ToJson(client, true);
-				sr.Write(CryptManager.Encrypt(data));
+				sw.Write(CryptManager.Encrypt(data));
 			}
 		}
 
@@ -231,10 +231,10 @@ namespace DALTENIA.Version
 			string path = Path.GetDirectoryName(Application.dataPath);
 			path = Path.Combine(path, "ServerVersion.txt");
 
-			using (StreamWriter sr = new StreamWriter(path))
+			using (StreamWriter sw = new StreamWriter(path))
 			{
 				var data = JsonUtility.ToJson(hubServerData, true);
-				sr.Write(data);
+				sw.Write(data);
 			}
 		}
 		[ContextMenu("Copy to client")]
@@ -248,10 +248,10 @@ namespace DALTENIA.Version
 			string path = Application.dataPath.Replace("/Assets", string.Empty);
 
 			path = Path.Combine(path, "ClientInfo.txt");
-			using (StreamWriter sr = new StreamWriter(path))
+			using (StreamWriter sw = new StreamWriter(path))
 			{
 				var data = JsonUtility.ToJson(client, true);
-				sr.Write(CryptManager.Encrypt(data));
+				sw.Write(CryptManager.Encrypt(data));
 			}
 
 			this.server = new VersionData();
