@@ -241,8 +241,7 @@ public class MainMusicLister : MusicSelectRoot
 
         if (user.selectedBundle != null)
         {
-            PlayMusicBundle[] cBundles = categoryBundles;
-            musicIndex = Array.IndexOf(cBundles, user.selectedBundle);
+            musicIndex = Array.IndexOf(categoryBundles, user.selectedBundle);
 
             for (int i = 0; i < endIndex; i++)
             {
