@@ -764,7 +764,7 @@ public class MainMusicLister : MusicSelectRoot
 
         selectBar = bars[index];
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < (int)MODE.Count; i++)
         {
             if (selectBar.bundle.ChangeMode(current))
             {
