@@ -22,10 +22,7 @@ public class ArchiveManager : UpdownSoloButton<ArchivementPanel, ArchiveData>
 
 	public override ArchiveData[] GetDatas()
 	{
-		var data = BundlePackage.archivement;
-		var datas = data.GetArchiveDatas();
-
-		return datas;
+		return BundlePackage.archivement.GetArchiveDatas();
 	}
 
 	protected override void UpdateSlider(bool isUp, bool isDown)
