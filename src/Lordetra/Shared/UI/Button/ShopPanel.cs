@@ -51,13 +51,13 @@ public class ShopPanel : MonoBehaviour, ISoloButtons<ShopData>
 	{
 		if (shopData is ShopDataGear)
 		{
-			ShopDataGear temp = (ShopDataGear)shopData;
-			sellImage.SetActive(closet.IsHaveItem(temp.id));
+			ShopDataGear gearData = (ShopDataGear)shopData;
+			sellImage.SetActive(closet.IsHaveItem(gearData.id));
 		}
 		else if (shopData is ShopDataHit)
 		{
-			ShopDataHit temp = (ShopDataHit)shopData;
-			sellImage.SetActive(closet.IsHaveItem(temp.id));
+			ShopDataHit hitData = (ShopDataHit)shopData;
+			sellImage.SetActive(closet.IsHaveItem(hitData.id));
 		}
 	}
 
