@@ -51,9 +51,9 @@ public class BundlePackage : MonoBehaviour
         MusicDB.LoadPlaybundles(OnEndLoadData, onProgress);
     }
 
-    private void OnEndLoadData(PlayMusicBundle[] _bundles)
+    private void OnEndLoadData(PlayMusicBundle[] bundles)
     {
-        allBundles = _bundles;
+        allBundles = bundles;
 
         // 정렬
         System.Array.Sort(allBundles, delegate (PlayMusicBundle b1, PlayMusicBundle b2)
