@@ -127,7 +127,7 @@ public abstract class UpdownSoloButton<TPanel, TData> : UIButton
 
     }
 
-    protected virtual void UpdateSlider(int currrent, int max)
+    protected virtual void UpdateSlider(int currentIndex, int max)
     {
 
     }

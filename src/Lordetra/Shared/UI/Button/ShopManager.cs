@@ -21,9 +21,9 @@ public abstract class ShopManager : UpdownSoloButton<ShopPanel, ShopData>
 		rewardText.text = BundlePackage.archivement.Stone.ToString("#,##0");
 	}
 
-    protected override void UpdateSlider(int currrent, int max)
+    protected override void UpdateSlider(int currentIndex, int max)
     {
-		slider.MoveSlider(currrent, max);
+		slider.MoveSlider(currentIndex, max);
     }
 
 	public void OnBuyItem()
