@@ -66,21 +66,21 @@ public class StoryGenerator : NoteGenerator
                 }
             }
 
-            bool haveLordetraCho = BundlePackage.storyBundle.GetHaveCard(CARD.Wakcho) != null;
+            bool haveWakcho = BundlePackage.storyBundle.GetHaveCard(CARD.Wakcho) != null;
 
             foreach (var boss in bosses)
             {
                 switch (boss)
                 {
                     case STORY_CATEGORY.JINGBURGER:
-                        startDelayTime += haveLordetraCho ? 1 : 4;
+                        startDelayTime += haveWakcho ? 1 : 4;
                         break;
                     case STORY_CATEGORY.INE:
                     case STORY_CATEGORY.VIICHAN:
-                        startDelayTime += haveLordetraCho ? 1 : 3;
+                        startDelayTime += haveWakcho ? 1 : 3;
                         break;
                     case STORY_CATEGORY.GOSEGU:
-                        startDelayTime += haveLordetraCho ? 1 : 3;
+                        startDelayTime += haveWakcho ? 1 : 3;
                         isLockChangeSpeed = true;
                         break;
                 }
