@@ -414,7 +414,7 @@ public class MainMusicLister : MusicSelectRoot
         }
         #endregion
         #region 장비.
-        else if (Input.GetKeyDown(KeyCode.Space) || Input.GetKeyDown(KeyCode.Space))
+        else if (Input.GetKeyDown(KeyCode.Space))
         {
             equipManager.OnOpenEquip();
         }
