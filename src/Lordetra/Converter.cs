@@ -20,7 +20,7 @@ public class Converter : MonoBehaviour
 	private IEnumerator ConvertSheet()
 	{
 		int totalCount = 0;
-		string[] directories = Directory.GetDirectories(Application.dataPath + "/Music");
+		string[] directories = Directory.GetDirectories(Application.dataPath + "/" + folder);
 
 		for (int i = 0; i < directories.Length; i++)
 		{
