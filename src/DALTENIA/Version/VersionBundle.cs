@@ -137,7 +137,7 @@ namespace DALTENIA.Version
 
 			musicVersion = this.server.patchList.Count <= 0 ? -1 : this.server.patchList.Last().applyVersion;
 
-			return CheckClientUpdate(); ;
+			return CheckClientUpdate();
 		}
 
 		private bool CheckClientUpdate()
